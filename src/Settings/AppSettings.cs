@@ -5,5 +5,10 @@ namespace LordeVio.Settings
     /// </summary>
     public class AppSettings
     {
+        // Shortcut maps written by HotkeyManager.SyncToAppSettings: command name, channel number or
+        // pad number → gesture text ("" = cleared). Empty maps mean the default theatre layout.
+        public System.Collections.Generic.Dictionary<string, string> ActionShortcuts { get; set; } = new();
+        public System.Collections.Generic.Dictionary<string, string> ChannelShortcuts { get; set; } = new();
+        public System.Collections.Generic.Dictionary<string, string> EffectShortcuts { get; set; } = new();
     }
 }

@@ -254,7 +254,10 @@ namespace LordeVio.ViewModels
                 // Capture mode active: assign the clicked key directly
                 if (_capturingEntry != null)
                 {
-                    TryAssignGestureToEntry(_capturingEntry, keycap.Key, _activeModifierLayer);
+                    // Capture ends first, as after a key press, so the next key is not captured too.
+                    var entryToAssign = _capturingEntry;
+                    CancelActiveCapture();
+                    TryAssignGestureToEntry(entryToAssign, keycap.Key, _activeModifierLayer);
                     return;
                 }
 
@@ -944,6 +947,7 @@ namespace LordeVio.ViewModels
                         keycap.IsAssigned = true;
                         keycap.HasConflict = false;
                         keycap.AssignedTitle = top.Title;
+                        keycap.AssignedCategoryBadge = string.Empty;
                         keycap.BackgroundHex = top.BgHex;
                         keycap.BorderHex = top.BorderHex;
                         keycap.ForegroundHex = "#FFFFFF";

@@ -239,9 +239,9 @@ namespace LordeVio.ViewModels
                 _settingsManager,
                 StageEffects,
                 _dialogService,
-                getCues: () => _playlistManager.Items,
-                showToast: ShowToast,
-                onBindingsChanged: SyncChannelAndEffectHotkeyBadges
+                cuesProvider: () => _playlistManager.Items,
+                toastCallback: ShowToast,
+                onShortcutsChangedCallback: SyncChannelAndEffectHotkeyBadges
             );
 
             StudioLibraryVM = new StudioAndLibraryViewModel(
