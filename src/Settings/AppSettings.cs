@@ -5,5 +5,10 @@ namespace LordeVio.Settings
     /// </summary>
     public class AppSettings
     {
+        // Copies every audio file added to the playlist into the Safe Vault (ProjectService).
+        public bool AutoVaultEnabled { get; set; }
+
+        // The show-package folder the operator chose; blank means ProjectService.GetDefaultGamesLibraryFolder().
+        public string CustomGamesLibraryFolder { get; set; } = string.Empty;
     }
 }

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+using LordeVio.Models;
+
+namespace LordeVio.Projects
+{
+    /// <summary>
+    /// What a project file (.plato) holds. The stage playlist is stored as the cues themselves, so
+    /// every stored CueItem field travels with it. The foyer and the projection add their own
+    /// properties to this class; a file without them still loads (missing properties keep their
+    /// defaults), and an older program ignores the ones it does not know.
+    /// </summary>
+    public class ProjectData
+    {
+        public int FormatVersion { get; set; } = 1;
+
+        public string ProjectName { get; set; } = string.Empty;
+
+        public List<CueItem> Cues { get; set; } = new List<CueItem>();
+
+        /// <summary>
+        /// The folder the project was loaded from (relative media paths are under it); not saved.
+        /// The projection's LoadFromProjectDtos takes it as its base folder.
+        /// </summary>
+        [JsonIgnore]
+        public string BaseFolder { get; set; } = string.Empty;
+    }
+}
