@@ -10,5 +10,11 @@ namespace LordeVio.Settings
         public System.Collections.Generic.Dictionary<string, string> ActionShortcuts { get; set; } = new();
         public System.Collections.Generic.Dictionary<string, string> ChannelShortcuts { get; set; } = new();
         public System.Collections.Generic.Dictionary<string, string> EffectShortcuts { get; set; } = new();
+
+        // Copies every audio file added to the playlist into the Safe Vault (ProjectService).
+        public bool AutoVaultEnabled { get; set; }
+
+        // The show-package folder the operator chose; blank means ProjectService.GetDefaultGamesLibraryFolder().
+        public string CustomGamesLibraryFolder { get; set; } = string.Empty;
     }
 }

@@ -1,28 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using LordeVio.Settings;
 using Xunit;
 
 namespace LordeVio.Tests
 {
-    internal static class TestAppDataFolder
-    {
-        /// <summary>
-        /// ProjectService.GetAppDataFolder follows the user's config folder ($XDG_CONFIG_HOME on
-        /// Linux); the tests point it at a fresh temporary folder so they never touch the real
-        /// Settings.json.
-        /// </summary>
-        [ModuleInitializer]
-        internal static void UseTemporaryFolder()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "LordeVio.Tests." + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-        }
-    }
-
     /// <summary>
     /// Tests that write Settings.json share this collection, so they never run at the same time.
     /// </summary>
