@@ -252,7 +252,7 @@ namespace LordeVio.Services
                     {
                         EditVolume = 0f;
                     }
-                    else if (value == ProjectionAudioMode.LowVolume && (_editVolume < 0.02f || _editVolume > 0.8f))
+                    else if (value == ProjectionAudioMode.BackgroundLow && (_editVolume < 0.02f || _editVolume > 0.8f))
                     {
                         EditVolume = 0.25f;
                     }
@@ -271,7 +271,7 @@ namespace LordeVio.Services
 
         public bool IsEditAudioMuted => _editAudioMode == ProjectionAudioMode.Muted;
 
-        public bool IsEditAudioLow => _editAudioMode == ProjectionAudioMode.LowVolume;
+        public bool IsEditAudioLow => _editAudioMode == ProjectionAudioMode.BackgroundLow;
 
         public bool IsEditAudioFull => _editAudioMode == ProjectionAudioMode.FullVolume;
 

@@ -59,8 +59,8 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
                     _miniMonitorWindow.ShowStageMedia(
                         _lastActiveStageRequest,
                         Math.Max(_lastActiveStageRequest.StartTimeSeconds, rescueTimeSeconds),
-                        forceBlackout: false,
-                        autoPlay: !_isBlackoutActive);
+                        muteAudio: false,
+                        enableStandaloneMonitor: !_isBlackoutActive);
                 }
 
                 _showToast("⚠ 2. ekran bağlantısı kesildi — Görüntü otomatik olarak Önizleme Monitörüne alındı.", ToastType.Warning);
@@ -392,7 +392,7 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
 
                 if (_isMiniMonitorOpen && _miniMonitorWindow != null)
                 {
-                    _miniMonitorWindow.ShowStageMedia(idleRequest, 0, forceBlackout: true, autoPlay: false);
+                    _miniMonitorWindow.ShowStageMedia(idleRequest, 0, muteAudio: true, enableStandaloneMonitor: false);
                 }
             }
         }
@@ -464,8 +464,8 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
             _miniMonitorWindow.ShowStageMedia(
                 _lastActiveStageRequest,
                 playbackSeconds,
-                forceBlackout: _isStageOutputOpen,
-                autoPlay: !_isStageOutputOpen && !_isBlackoutActive && !_isLiveVideoPaused);
+                muteAudio: _isStageOutputOpen,
+                enableStandaloneMonitor: !_isStageOutputOpen && !_isBlackoutActive && !_isLiveVideoPaused);
 
             // Pause is applied after ShowStageMedia, so the preview does not start playing ahead
             // of the stage.
@@ -479,7 +479,7 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
             var idleRequest = CreateIdleStagePlaybackRequest(false);
             if (idleRequest != null)
             {
-                _miniMonitorWindow.ShowStageMedia(idleRequest, 0, forceBlackout: true, autoPlay: false);
+                _miniMonitorWindow.ShowStageMedia(idleRequest, 0, muteAudio: true, enableStandaloneMonitor: false);
             }
             else
             {

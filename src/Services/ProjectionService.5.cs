@@ -318,7 +318,7 @@ namespace LordeVio.Services
             // is already showing.
             if (!_isStageOutputOpen && !_isMiniMonitorOpen && CanUseUiDispatcher)
             {
-                OpenStageOutputInternal(playIntroIfLive: true);
+                OpenStageOutputInternal(silentToast: false);
             }
 
             // Blackout state is captured before the stage is reset, so the shutter warning is
@@ -390,7 +390,7 @@ namespace LordeVio.Services
                 // only the labels are refreshed.
                 if (_activeStageItem == null && _activeVisualOwnerCue == null)
                 {
-                    ApplyIdleStageVisualToCanvases(crossfade: true);
+                    ApplyIdleStageVisualToCanvases(smoothFade: true);
                 }
                 else
                 {
@@ -649,8 +649,8 @@ namespace LordeVio.Services
                     }
                     else
                     {
-                        ProjectionStageCanvasControl.GetOrDecodeBitmap(path);
-                        ProjectionStageCanvasControl.GetOrDecodeBitmap(path, useThumbnail: true);
+                        ProjectionStageCanvasControl.GetOrDecodeBitmap(path, false);
+                        ProjectionStageCanvasControl.GetOrDecodeBitmap(path, miniResolution: true);
                         // Images carry zero duration and size and a report with every flag false,
                         // so they are never queued for conversion.
                         outList.Add((path, new ProbedVideoMetadata(TimeSpan.Zero, 0, 0), new VideoCompatibilityReport(false, false, false, string.Empty, 0, 0, TimeSpan.Zero)));
@@ -687,7 +687,7 @@ namespace LordeVio.Services
                     AudioMode = ProjectionAudioMode.Muted,
                     Volume = 0,
                     StageAudioInteraction = ProjectionStageAudioInteraction.None,
-                    EndBehavior = isVideo ? ProjectionEndBehavior.StopAndClear : ProjectionEndBehavior.LeaveOnStage
+                    EndBehavior = isVideo ? ProjectionEndBehavior.BlackoutOnEnd : ProjectionEndBehavior.HoldOnScreen
                 };
                 Items.Add(item);
 

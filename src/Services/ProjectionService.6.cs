@@ -213,7 +213,7 @@ namespace LordeVio.Services
             _editingItem.AudioMode = _editAudioMode;
             // Mute stores a volume of 0, and the edit dialog reloads that 0 the next time it
             // opens.
-            _editingItem.Volume = _editAudioMode == ProjectionAudioMode.Mute ? 0f : _editVolume;
+            _editingItem.Volume = _editAudioMode == ProjectionAudioMode.Muted ? 0f : _editVolume;
             
             if (double.TryParse((_editAudioFadeInText ?? "0.5").Replace(',', '.'), System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double afi))
             {
@@ -288,7 +288,7 @@ namespace LordeVio.Services
             // The stage is cleared at once so it never keeps showing a removed item.
             if (item.IsLiveOnStage)
             {
-                ClearStageVisual(immediateClear: true);
+                ClearStageVisual(smoothFade: false);
             }
 
             if (PreviewingItem == item)
@@ -317,7 +317,7 @@ namespace LordeVio.Services
             }
 
             StopSafePreview();
-            ClearStageVisual(immediateClear: false);
+            ClearStageVisual(smoothFade: true);
             Items.Clear();
             SelectedItem = null;
             RenumberItems();
@@ -425,7 +425,7 @@ namespace LordeVio.Services
         public void LoadFromProjectDtos(List<ProjectionItemDto> items, FuayeProjectionDto? fuayeDto, string? baseDir = null)
         {
             StopSafePreview();
-            ClearStageVisual(immediateClear: false);
+            ClearStageVisual(smoothFade: true);
 
             Items.Clear();
             _hasUserEditedFuayeTitle = false;

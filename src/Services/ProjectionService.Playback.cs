@@ -107,7 +107,7 @@ public sealed partial class ProjectionService
         // Perde veya önizleme kapalıysa otomatik olarak Stage Output penceresini aç
         if (!_isStageOutputOpen && !_isMiniMonitorOpen && CanUseUiDispatcher)
         {
-            OpenStageOutputInternal(activate: true);
+            OpenStageOutputInternal(silentToast: false);
         }
 
         // Blackout is read once so every output and flag below sees the same state.
@@ -153,7 +153,7 @@ public sealed partial class ProjectionService
 
         var request = new StagePlaybackRequest(
             FilePath: item.FilePath,
-            Transition: item.TransitionType,
+            TransitionType: item.TransitionType,
             FadeSeconds: item.FadeSeconds,
             Loop: item.Loop,
             FitMode: item.FitMode,
@@ -198,11 +198,11 @@ public sealed partial class ProjectionService
             {
                 // The preview plays stage audio only when there is no stage window and no
                 // blackout, so the sound never comes from both outputs.
-                _miniMonitorWindow.ShowStageMedia(request, request.StartTimeSeconds, _isStageOutputOpen, stageAudioAllowed: !_isStageOutputOpen && !isBlackoutLive);
+                _miniMonitorWindow.ShowStageMedia(request, request.StartTimeSeconds, _isStageOutputOpen, enableStandaloneMonitor: !_isStageOutputOpen && !isBlackoutLive);
                 if (isBlackoutLive)
                 {
                     // Under blackout the preview is parked at the start position without sound.
-                    _miniMonitorWindow.SnapVideoToLiveStagePosition(request.StartTimeSeconds, playAudibly: false);
+                    _miniMonitorWindow.SnapVideoToLiveStagePosition(request.StartTimeSeconds, shouldPlay: false);
                 }
             }
 
@@ -312,7 +312,7 @@ public sealed partial class ProjectionService
         // Perde penceresi açık değilse otomatik aç
         if (!_isStageOutputOpen && !_isMiniMonitorOpen && CanUseUiDispatcher)
         {
-            OpenStageOutputInternal(activate: true);
+            OpenStageOutputInternal(silentToast: false);
         }
 
         var isBlackoutLive = _isBlackoutActive;
@@ -329,7 +329,7 @@ public sealed partial class ProjectionService
         // 0 with no end trim.
         var request = new StagePlaybackRequest(
             FilePath: visualPath,
-            Transition: cue.VisualTransitionType,
+            TransitionType: cue.VisualTransitionType,
             FadeSeconds: cue.VisualFadeSeconds,
             Loop: cue.IsStandaloneVideoCue ? cue.LoopTrack : cue.VisualLoop,
             FitMode: cue.VisualFitMode,
@@ -367,10 +367,10 @@ public sealed partial class ProjectionService
 
             if (_isMiniMonitorOpen && _miniMonitorWindow is not null)
             {
-                _miniMonitorWindow.ShowStageMedia(request, request.StartTimeSeconds, _isStageOutputOpen, stageAudioAllowed: !_isStageOutputOpen && !isBlackoutLive);
+                _miniMonitorWindow.ShowStageMedia(request, request.StartTimeSeconds, _isStageOutputOpen, enableStandaloneMonitor: !_isStageOutputOpen && !isBlackoutLive);
                 if (isBlackoutLive)
                 {
-                    _miniMonitorWindow.SnapVideoToLiveStagePosition(request.StartTimeSeconds, playAudibly: false);
+                    _miniMonitorWindow.SnapVideoToLiveStagePosition(request.StartTimeSeconds, shouldPlay: false);
                 }
             }
         }

@@ -315,7 +315,7 @@ namespace LordeVio.Services
                     // live item, cue visual or foyer screen.
                     if (_activeStageItem == null && _activeVisualOwnerCue == null && !_isFuayeCurrentlyShowingOnStage)
                     {
-                        ApplyIdleStageVisualToCanvases(instant: true);
+                        ApplyIdleStageVisualToCanvases(smoothFade: false);
                     }
                 }
             }
@@ -347,7 +347,7 @@ namespace LordeVio.Services
             {
                 if (!IsDefaultStageIdlePhoto) return null;
                 // Thumbnail decoding is enough for the settings preview.
-                return Views.ProjectionStageCanvasControl.GetOrDecodeBitmap(DefaultStageIdleMediaPath, preferThumbnail: true);
+                return Views.ProjectionStageCanvasControl.GetOrDecodeBitmap(DefaultStageIdleMediaPath, miniResolution: true);
             }
         }
 
@@ -397,7 +397,7 @@ namespace LordeVio.Services
             get
             {
                 if (!HasCustomBlackoutImage) return null;
-                return Views.ProjectionStageCanvasControl.GetOrDecodeBitmap(CustomBlackoutImagePath, preferThumbnail: true);
+                return Views.ProjectionStageCanvasControl.GetOrDecodeBitmap(CustomBlackoutImagePath, miniResolution: true);
             }
         }
 

@@ -16,5 +16,34 @@ namespace LordeVio.Settings
 
         // The show-package folder the operator chose; blank means ProjectService.GetDefaultGamesLibraryFolder().
         public string CustomGamesLibraryFolder { get; set; } = string.Empty;
+
+        // Projection: stage calibration (zoom %, offsets in full-HD pixels, edge masks in %).
+        public double ProjectionZoomPercent { get; set; } = 100;
+        public double ProjectionOffsetX { get; set; }
+        public double ProjectionOffsetY { get; set; }
+        public double ProjectionMaskTopPercent { get; set; }
+        public double ProjectionMaskBottomPercent { get; set; }
+        public double ProjectionMaskLeftPercent { get; set; }
+        public double ProjectionMaskRightPercent { get; set; }
+
+        // Projection: blackout [B] fade (0.1–5 s), ESC/stop-all clears the stage, the idle and
+        // blackout pictures, the crossfade of newly added items, and auto-converting 4K videos.
+        public double ProjectionBlackoutFadeSeconds { get; set; } = 1.0;
+        public bool BlackoutOnStopAllEsc { get; set; }
+        public string? DefaultStageIdleMediaPath { get; set; }
+        public string? CustomBlackoutImagePath { get; set; }
+        public double ProjectionDefaultCrossfadeSeconds { get; set; } = 1.2;
+        public bool AutoOptimize4KVideos { get; set; }
+
+        // Projection: monitors the operator disabled or chose as stage output, by device key.
+        public System.Collections.Generic.List<string>? DisabledProjectionDisplayKeys { get; set; }
+        public System.Collections.Generic.List<string>? EnabledProjectionDisplayKeys { get; set; }
+
+        // Projection: the mini monitor's last bounds; the position starts off every desktop, so
+        // the first opening uses the bottom-right corner of the work area.
+        public double MiniMonitorLeft { get; set; } = -32000;
+        public double MiniMonitorTop { get; set; } = -32000;
+        public double MiniMonitorWidth { get; set; }
+        public double MiniMonitorHeight { get; set; }
     }
 }
