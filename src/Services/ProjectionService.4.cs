@@ -471,7 +471,8 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
             // of the stage.
             if (_isLiveVideoPaused)
             {
-                _miniMonitorWindow.SetVideoPaused(true);
+                // Queued behind ShowStageMedia's deferred start, which would otherwise undo it.
+                _miniMonitorWindow.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => _miniMonitorWindow?.SetVideoPaused(true)));
             }
         }
         else

@@ -327,6 +327,8 @@ namespace LordeVio.Services
 
             // The lobby screen takes the stage alone: every live item, cue owner and playback flag
             // is cleared before the lobby flags are set.
+            CancelPendingDelayedCueVisual();
+            ReleaseActiveDuckingIfNeeded();
             foreach (var item in Items) item.IsLiveOnStage = false;
             _activeStageItem = null;
             _activeVisualOwnerCue = null;

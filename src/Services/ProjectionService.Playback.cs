@@ -202,7 +202,7 @@ public sealed partial class ProjectionService
                 if (isBlackoutLive)
                 {
                     // Under blackout the preview is parked at the start position without sound.
-                    _miniMonitorWindow.SnapVideoToLiveStagePosition(request.StartTimeSeconds, shouldPlay: false);
+                    _miniMonitorWindow.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => _miniMonitorWindow?.SnapVideoToLiveStagePosition(request.StartTimeSeconds, shouldPlay: false)));
                 }
             }
 
@@ -370,7 +370,7 @@ public sealed partial class ProjectionService
                 _miniMonitorWindow.ShowStageMedia(request, request.StartTimeSeconds, _isStageOutputOpen, enableStandaloneMonitor: !_isStageOutputOpen && !isBlackoutLive);
                 if (isBlackoutLive)
                 {
-                    _miniMonitorWindow.SnapVideoToLiveStagePosition(request.StartTimeSeconds, shouldPlay: false);
+                    _miniMonitorWindow.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(() => _miniMonitorWindow?.SnapVideoToLiveStagePosition(request.StartTimeSeconds, shouldPlay: false)));
                 }
             }
         }
