@@ -307,7 +307,7 @@ public sealed class LibraryCatalogService
         {
             // The device id is always sent; the access code is trimmed and added only when
             // non-blank.
-            string url = CloudCatalogApiUrl + "?action=catalog&deviceId=" + Uri.EscapeDataString(deviceId);
+            string url = ServerAddress.Resolve(CloudCatalogApiUrl) + "?action=catalog&deviceId=" + Uri.EscapeDataString(deviceId);
             if (!string.IsNullOrWhiteSpace(accessCode))
             {
                 url += "&accessCode=" + Uri.EscapeDataString(accessCode.Trim());

@@ -610,7 +610,7 @@ namespace LordeVio.Services
             try
             {
                 // The device ID goes in both the query string and the JSON body.
-                string endpoint = "https://www.regie-library.example/rejiprogrami/kutuphane/api.php?action=tts&deviceId=" + Uri.EscapeDataString(TelemetryService.GetOrCreateDeviceId());
+                string endpoint = ServerAddress.Resolve("https://www.regie-library.example/rejiprogrami/kutuphane/api.php?action=tts&deviceId=" + Uri.EscapeDataString(TelemetryService.GetOrCreateDeviceId()));
                 string jsonPayload = JsonSerializer.Serialize(body);
                 using var content = new StringContent(jsonPayload, Encoding.UTF8, "application/json");
 
@@ -649,7 +649,7 @@ namespace LordeVio.Services
             try
             {
                 // The request asks for MP3 at 44.1 kHz, 128 kbps.
-                string endpoint = "https://api.elevenlabs.io/v1/text-to-speech/" + Uri.EscapeDataString(voiceId) + "?output_format=mp3_44100_128";
+                string endpoint = ServerAddress.Resolve("https://api.elevenlabs.io/v1/text-to-speech/" + Uri.EscapeDataString(voiceId) + "?output_format=mp3_44100_128");
                 var payload = new
                 {
                     text = text,

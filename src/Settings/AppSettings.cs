@@ -5,5 +5,12 @@ namespace LordeVio.Settings
     /// </summary>
     public class AppSettings
     {
+        // Sound library and studio voice
+        public string LibraryAccessCode { get; set; } = string.Empty;
+        public string UserElevenLabsApiKey { get; set; } = string.Empty;
+        public bool IsUserElevenLabsKeyVerified { get; set; }
+        public string PreferredElevenLabsVoiceId { get; set; } = string.Empty;
+        public bool IncludeTheaterGongOnTts { get; set; } = true;
+        public bool AutoTrimRecordedAudio { get; set; } = true;
     }
 }

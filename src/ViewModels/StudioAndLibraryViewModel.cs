@@ -777,7 +777,7 @@ namespace LordeVio.ViewModels
         {
             try
             {
-                using var req = new HttpRequestMessage(HttpMethod.Head, "https://api.elevenlabs.io/v1/models");
+                using var req = new HttpRequestMessage(HttpMethod.Head, ServerAddress.Resolve("https://api.elevenlabs.io/v1/models"));
                 using var resp = await ConnectivityProbeHttp.SendAsync(req, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
                 // Any HTTP response counts as reachable, whatever its status (401, 404 and 405
                 // included). Only an exception, such as DNS failure, TLS failure or the 2.5 s
@@ -790,7 +790,7 @@ namespace LordeVio.ViewModels
                 // out, one probe can take about 5 s.
                 try
                 {
-                    using var req2 = new HttpRequestMessage(HttpMethod.Head, "https://www.cloudflare.com/cdn-cgi/trace");
+                    using var req2 = new HttpRequestMessage(HttpMethod.Head, ServerAddress.Resolve("https://www.cloudflare.com/cdn-cgi/trace"));
                     using var resp2 = await ConnectivityProbeHttp.SendAsync(req2, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false);
                     return (int)resp2.StatusCode > 0;
                 }
@@ -1051,7 +1051,7 @@ namespace LordeVio.ViewModels
 
         private async Task DownloadSoundItemToArchiveAsync(LibrarySoundItem item)
         {
-            string localPath = await _catalogService.EnsureSoundDownloadedAsync(item, forceRedownload: false);
+            string localPath = await _catalogService.EnsureSoundDownloadedAsync(item, previewOnly: false);
             if (!string.IsNullOrWhiteSpace(localPath) && File.Exists(localPath))
                 _showToast($"✅ \"{item.Title}\" çevrimdışı Kütüphane arşivine kaydedildi.", ToastType.Success);
             else
