@@ -8,7 +8,7 @@
 //   and answers with the content folder's speech.mp3 (a plain stand-in for synthesis);
 //   HEAD/GET /v1/models answers the connectivity probe.
 //
-// Start: dotnet run --project stubs/LocalServer -- --urls http://127.0.0.1:5080 --content <folder> [--elevenlabs-key <key>]
+// Start: dotnet run --project stubs/LocalServer -- --urls http://127.0.0.1:5080 --content <folder> [--elevenlabs-key <key>] [--parent-pid <pid>]
 // Content folder:
 //   sounds/<category>/<file>              library sounds (category: ceremony, nature, classic, comedy ...)
 //   private/<deviceId|accessCode>/<category>/<file>   sounds listed only for that device or access code
@@ -25,6 +25,13 @@ if (string.IsNullOrEmpty(builder.Configuration["urls"]))
     builder.WebHost.UseUrls("http://127.0.0.1:5080");
 
 var app = builder.Build();
+// With --parent-pid the server stops when that process ends (the tests start it that way).
+if (int.TryParse(app.Configuration["parent-pid"], out int parentPid))
+    _ = Task.Run(async () =>
+    {
+        try { await System.Diagnostics.Process.GetProcessById(parentPid).WaitForExitAsync(); } catch { }
+        app.Lifetime.StopApplication();
+    });
 string contentRoot = Path.GetFullPath(app.Configuration["content"] ?? Directory.GetCurrentDirectory());
 string elevenLabsKey = app.Configuration["elevenlabs-key"] ?? string.Empty;
 var contentTypes = new FileExtensionContentTypeProvider();

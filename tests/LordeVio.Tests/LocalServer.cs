@@ -46,8 +46,10 @@ namespace LordeVio.Tests
             await build.WaitForExitAsync();
             if (build.ExitCode != 0) throw new InvalidOperationException("LocalServer build failed:\n" + buildLog);
 
+            // --parent-pid makes the server stop with this test run even when the run ends without
+            // its exit handlers.
             var server = Start(Path.Combine(output, "LocalServer.dll"), "--urls", "http://127.0.0.1:0",
-                "--content", ContentFolder, "--elevenlabs-key", ElevenLabsKey);
+                "--content", ContentFolder, "--elevenlabs-key", ElevenLabsKey, "--parent-pid", Environment.ProcessId.ToString());
             AppDomain.CurrentDomain.ProcessExit += (_, _) =>
             {
                 try { server.Kill(true); } catch { }
@@ -72,7 +74,7 @@ namespace LordeVio.Tests
 
         private static Process Start(params string[] args)
         {
-            var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            var psi = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (var a in args) psi.ArgumentList.Add(a);
             // The test host may carry MSBuild settings of the outer build; the stub's build gets its own.
             foreach (var key in psi.Environment.Keys.Where(k => k.StartsWith("MSBuild", StringComparison.OrdinalIgnoreCase)).ToList())
