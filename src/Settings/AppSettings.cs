@@ -16,5 +16,13 @@ namespace LordeVio.Settings
 
         // The show-package folder the operator chose; blank means ProjectService.GetDefaultGamesLibraryFolder().
         public string CustomGamesLibraryFolder { get; set; } = string.Empty;
+
+        // Sound library and studio voice
+        public string LibraryAccessCode { get; set; } = string.Empty;
+        public string UserElevenLabsApiKey { get; set; } = string.Empty;
+        public bool IsUserElevenLabsKeyVerified { get; set; }
+        public string PreferredElevenLabsVoiceId { get; set; } = string.Empty;
+        public bool IncludeTheaterGongOnTts { get; set; } = true;
+        public bool AutoTrimRecordedAudio { get; set; } = true;
     }
 }
