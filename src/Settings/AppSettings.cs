@@ -17,6 +17,14 @@ namespace LordeVio.Settings
         // The show-package folder the operator chose; blank means ProjectService.GetDefaultGamesLibraryFolder().
         public string CustomGamesLibraryFolder { get; set; } = string.Empty;
 
+        // Sound library and studio voice
+        public string LibraryAccessCode { get; set; } = string.Empty;
+        public string UserElevenLabsApiKey { get; set; } = string.Empty;
+        public bool IsUserElevenLabsKeyVerified { get; set; }
+        public string PreferredElevenLabsVoiceId { get; set; } = string.Empty;
+        public bool IncludeTheaterGongOnTts { get; set; } = true;
+        public bool AutoTrimRecordedAudio { get; set; } = true;
+
         // Projection: stage calibration (zoom %, offsets in full-HD pixels, edge masks in %).
         public double ProjectionZoomPercent { get; set; } = 100;
         public double ProjectionOffsetX { get; set; }
