@@ -85,8 +85,7 @@ namespace LordeVio.Services
                         ShowInTaskbar = false,
                         ShowActivated = false,
                         Topmost = true,
-                        Background = Brushes.Black,
-                        Title = "LordeVio Stage"
+                        Background = Brushes.Black
                     };
                     _windows[target.DeviceKey] = window;
                 }
