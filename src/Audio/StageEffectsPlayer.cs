@@ -55,6 +55,8 @@ namespace LordeVio.Audio
                 Pads.Add(pad);
             }
             LoadState();
+            // Every pad's sound is read now, so the first press of a pad starts without delay.
+            foreach (var pad in Pads) EnsureSoundLoaded(pad);
         }
 
         public ObservableCollection<StageEffectPadItem> Pads { get; }
@@ -254,8 +256,8 @@ namespace LordeVio.Audio
             pad.IsTailEnabled = false;
         }
 
-        // Sounds are decoded on first use. A default whose resource is missing or can't be
-        // decoded leaves the pad silent.
+        // A sound is read once and kept. A default whose resource is missing or can't be decoded
+        // leaves the pad silent.
         private static void EnsureSoundLoaded(StageEffectPadItem pad)
         {
             if (pad.SoundLoaded) return;
