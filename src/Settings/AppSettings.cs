@@ -53,5 +53,12 @@ namespace LordeVio.Settings
         public double MiniMonitorTop { get; set; } = -32000;
         public double MiniMonitorWidth { get; set; }
         public double MiniMonitorHeight { get; set; }
+
+        // Mixer channels: several may sound at once; in single play the previous one fades out.
+        public bool IsMultiPlayEnabled { get; set; } = true;
+        public bool IsSinglePlaySlowClose { get; set; } = true;
+
+        // Effect pads: slight pitch and level variation on every trigger.
+        public bool AntiRoboticEffectsEnabled { get; set; } = true;
     }
 }
