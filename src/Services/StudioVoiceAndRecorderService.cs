@@ -361,6 +361,13 @@ namespace LordeVio.Services
         private static void TrimWavSilenceToFile(string inputWav, string outputWav)
         {
             var bounds = AudioAnalyzer.AnalyzeSilenceBounds(inputWav, -44.0);
+            // AudioAnalyzer reports an end of 0 when the sound runs to the end of the file. The
+            // span check and the cut below measure to the real end.
+            if (!bounds.FoundTrailingSilence)
+            {
+                using var probe = new AudioFileReader(inputWav);
+                bounds = bounds with { EndSeconds = probe.TotalTime.TotalSeconds };
+            }
             // The untrimmed copy is kept when no silence was found at either end, or when the
             // speech span is 0.15 s or shorter.
             if (!(bounds.FoundLeadingSilence || bounds.FoundTrailingSilence) || bounds.EndSeconds <= bounds.StartSeconds + 0.15)
