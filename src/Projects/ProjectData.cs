@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using LordeVio.Models;
@@ -17,6 +18,27 @@ namespace LordeVio.Projects
         public string ProjectName { get; set; } = string.Empty;
 
         public List<CueItem> Cues { get; set; } = new List<CueItem>();
+
+        /// <summary>
+        /// The projection list (ProjectionService.ExportProjectionDtos).
+        /// </summary>
+        public List<ProjectionItemDto> ProjectionItems { get; set; } = new List<ProjectionItemDto>();
+
+        /// <summary>
+        /// The foyer screen: welcome text, countdown and slides (ProjectionService.ExportFuayeProjectionDto).
+        /// </summary>
+        public FuayeProjectionDto? FuayeProjection { get; set; }
+
+        // The time machine's session only (project files leave them out): the cue GO plays next,
+        // the show time so far, and the project file the show came from.
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+        public Guid? SessionNextCueId { get; set; }
+
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
+        public double SessionShowTimerSeconds { get; set; }
+
+        [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+        public string? SessionProjectFilePath { get; set; }
 
         /// <summary>
         /// The folder the project was loaded from (relative media paths are under it); not saved.

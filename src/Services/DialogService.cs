@@ -24,5 +24,11 @@ namespace LordeVio.Services
         {
             return MessageBox.Show(message, title, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes;
         }
+
+        public string? ShowFolderDialog(string title)
+        {
+            var dialog = new OpenFolderDialog { Title = title };
+            return dialog.ShowDialog() == true ? dialog.FolderName : null;
+        }
     }
 }

@@ -19,5 +19,10 @@ namespace LordeVio.Services
         /// A Yes / No question; true when the user answers Yes.
         /// </summary>
         bool ShowConfirmation(string title, string message);
+
+        /// <summary>
+        /// Returns the chosen folder, or null when the user cancels.
+        /// </summary>
+        string? ShowFolderDialog(string title);
     }
 }

@@ -58,6 +58,12 @@ namespace LordeVio.Settings
         public bool IsMultiPlayEnabled { get; set; } = true;
         public bool IsSinglePlaySlowClose { get; set; } = true;
 
+        // Sound cards by endpoint id ("" = the system default): the stage channels, the 3rd (aux)
+        // output and the headphone preview.
+        public string StageOutputDeviceId { get; set; } = string.Empty;
+        public string AuxOutputDeviceId { get; set; } = string.Empty;
+        public string PreviewOutputDeviceId { get; set; } = string.Empty;
+
         // Effect pads: slight pitch and level variation on every trigger.
         public bool AntiRoboticEffectsEnabled { get; set; } = true;
     }
