@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
 using LordeVio.Projects;
 
 namespace LordeVio.Services
@@ -7,10 +10,15 @@ namespace LordeVio.Services
     /// <summary>
     /// This PC's identity towards the library server, and the AI authorization the server last
     /// reported for it. The device id is what the operator enters in the admin panel; the catalogue
-    /// fetch fills the server fields.
+    /// fetch fills the server fields. Also sends the program's usage signals (startup, heartbeat).
     /// </summary>
     public static class TelemetryService
     {
+        // The signals go to the product's own site (the first commit names no telemetry server);
+        // LORDEVIO_SERVER_URL replaces its scheme and host.
+        public const string TelemetryUrl = "https://www.stagedesk.example/rejiprogrami/telemetry.php";
+
+        private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(10) };
         private static readonly object IdLock = new object();
         private static string? _deviceId;
 
@@ -45,6 +53,32 @@ namespace LordeVio.Services
                 _deviceId = Guid.NewGuid().ToString("D").ToUpperInvariant();
                 try { File.WriteAllText(DeviceIdFilePath, _deviceId); } catch { }
                 return _deviceId;
+            }
+        }
+
+        /// <summary>
+        /// Sends one signal with this PC's device id and the program version. Returns whether the
+        /// server took it; it never throws, since a signal is fire-and-forget and the next
+        /// heartbeat simply tries again.
+        /// </summary>
+        public static async Task<bool> SendSignalAsync(string eventName)
+        {
+            try
+            {
+                var signal = new
+                {
+                    deviceId = GetOrCreateDeviceId(),
+                    eventName,
+                    appVersion = UpdateService.GetCurrentVersionString(),
+                    os = Environment.OSVersion.VersionString,
+                    timestampUtc = DateTime.UtcNow
+                };
+                using var resp = await Http.PostAsJsonAsync(ServerAddress.Resolve(TelemetryUrl), signal).ConfigureAwait(false);
+                return resp.IsSuccessStatusCode;
+            }
+            catch
+            {
+                return false;
             }
         }
     }

@@ -6,16 +6,27 @@
 //   as no device is ever authorized here;
 // - ElevenLabs: POST /v1/text-to-speech/{voice} accepts only the key given with --elevenlabs-key
 //   and answers with the content folder's speech.mp3 (a plain stand-in for synthesis);
-//   HEAD/GET /v1/models answers the connectivity probe.
+//   HEAD/GET /v1/models answers the connectivity probe;
+// - the update server (/rejiprogrami/indir/version.json): the newest version, its changes and
+//   its setup file, from the content folder's update/;
+// - a custom show-package (games) server at /sunucu/kutuphane/ (the address the operator types
+//   in the games library): list.php lists the packages of games/ and download.php serves one,
+//   both only with the password given by --games-password (default 12345);
+// - telemetry (/rejiprogrami/telemetry.php): every signal received is kept, one JSON line each,
+//   in telemetry/received.jsonl of the content folder.
 //
-// Start: dotnet run --project stubs/LocalServer -- --urls http://127.0.0.1:5080 --content <folder> [--elevenlabs-key <key>] [--parent-pid <pid>]
+// Start: dotnet run --project stubs/LocalServer -- --urls http://127.0.0.1:5080 --content <folder> [--elevenlabs-key <key>] [--games-password <password>] [--parent-pid <pid>]
 // Content folder:
 //   sounds/<category>/<file>              library sounds (category: ceremony, nature, classic, comedy ...)
 //   private/<deviceId|accessCode>/<category>/<file>   sounds listed only for that device or access code
 //   previews/<file>                       short preview of the sound with the same file name
 //   shows/<file>.plato.zip                show packages
 //   speech.mp3                            the audio the ElevenLabs stand-in answers with
-// Every file is served under /files/<path in the content folder>.
+//   update/version.txt                    first line the newest version, then one line per change
+//   update/setup.exe                      its setup file
+//   games/<file>.plato.zip                the custom server's show packages
+// Every file is served under /files/<path in the content folder>, except those of games/ (only
+// through the password) and telemetry/.
 
 using Microsoft.AspNetCore.StaticFiles;
 
@@ -34,6 +45,8 @@ if (int.TryParse(app.Configuration["parent-pid"], out int parentPid))
     });
 string contentRoot = Path.GetFullPath(app.Configuration["content"] ?? Directory.GetCurrentDirectory());
 string elevenLabsKey = app.Configuration["elevenlabs-key"] ?? string.Empty;
+string gamesPassword = app.Configuration["games-password"] ?? "12345";
+string[] hiddenFolders = { Path.Combine(contentRoot, "games"), Path.Combine(contentRoot, "telemetry") };
 var contentTypes = new FileExtensionContentTypeProvider();
 string[] audioExtensions = { ".mp3", ".wav", ".ogg", ".flac", ".m4a" };
 
@@ -72,6 +85,24 @@ IEnumerable<object> SoundsIn(HttpRequest req, string dir, bool isPrivate) =>
         };
     }));
 
+// Show packages of a folder, in the catalogue's shape; urlOf gives each file's download address.
+IEnumerable<object> ShowsIn(string dir, Func<string, string> urlOf) => FilesIn(dir).Select(file =>
+{
+    var info = new FileInfo(file);
+    string fileName = info.Name;
+    return (object)new
+    {
+        title = fileName.EndsWith(".plato.zip", StringComparison.OrdinalIgnoreCase) ? fileName[..^".plato.zip".Length] : Path.GetFileNameWithoutExtension(fileName),
+        description = string.Empty,
+        fileName,
+        downloadUrl = urlOf(file),
+        sizeBytes = info.Length,
+        sizeFormatted = FormatBytes(info.Length),
+        date = info.LastWriteTime.ToString("yyyy-MM-dd"),
+        isPrivateForDevice = false
+    };
+});
+
 IResult Catalog(HttpRequest req)
 {
     string deviceId = req.Query["deviceId"].ToString();
@@ -81,22 +112,7 @@ IResult Catalog(HttpRequest req)
         .Distinct()
         .SelectMany(key => SoundsIn(req, Path.Combine(contentRoot, "private", key), isPrivate: true));
 
-    var shows = FilesIn(Path.Combine(contentRoot, "shows")).Select(file =>
-    {
-        var info = new FileInfo(file);
-        string fileName = info.Name;
-        return new
-        {
-            title = fileName.EndsWith(".plato.zip", StringComparison.OrdinalIgnoreCase) ? fileName[..^".plato.zip".Length] : Path.GetFileNameWithoutExtension(fileName),
-            description = string.Empty,
-            fileName,
-            downloadUrl = FileUrl(req, file),
-            sizeBytes = info.Length,
-            sizeFormatted = FormatBytes(info.Length),
-            date = info.LastWriteTime.ToString("yyyy-MM-dd"),
-            isPrivateForDevice = false
-        };
-    });
+    var shows = ShowsIn(Path.Combine(contentRoot, "shows"), file => FileUrl(req, file));
 
     return Results.Json(new
     {
@@ -119,7 +135,8 @@ app.MapMethods("/rejiprogrami/kutuphane/api.php", new[] { "GET", "POST" }, (Http
 app.MapGet("/files/{**path}", (string path) =>
 {
     string full = Path.GetFullPath(Path.Combine(contentRoot, path));
-    if (!full.StartsWith(contentRoot + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(full))
+    if (!full.StartsWith(contentRoot + Path.DirectorySeparatorChar, StringComparison.Ordinal) || !File.Exists(full)
+        || hiddenFolders.Any(dir => full.StartsWith(dir + Path.DirectorySeparatorChar, StringComparison.Ordinal)))
         return Results.NotFound();
     if (!contentTypes.TryGetContentType(full, out var contentType)) contentType = "application/octet-stream";
     return Results.File(full, contentType);
@@ -141,5 +158,69 @@ app.MapPost("/v1/text-to-speech/{voice}", async (string voice, HttpRequest req) 
 });
 
 app.MapMethods("/v1/models", new[] { "GET", "HEAD" }, (HttpRequest req) => KeyAccepted(req) ? Results.Ok() : InvalidKey());
+
+// Update feed: update/version.txt names the version and its changes, update/setup.exe is served.
+app.MapGet("/rejiprogrami/indir/version.json", (HttpRequest req) =>
+{
+    string versionFile = Path.Combine(contentRoot, "update", "version.txt");
+    string setup = Path.Combine(contentRoot, "update", "setup.exe");
+    if (!File.Exists(versionFile) || !File.Exists(setup)) return Results.NotFound();
+    var lines = File.ReadAllLines(versionFile).Select(l => l.Trim()).Where(l => l.Length > 0).ToList();
+    var info = new FileInfo(setup);
+    return Results.Json(new
+    {
+        version = lines.FirstOrDefault() ?? string.Empty,
+        changelog = lines.Skip(1),
+        downloadUrl = FileUrl(req, setup),
+        sizeBytes = info.Length,
+        sizeFormatted = FormatBytes(info.Length),
+        date = info.LastWriteTime.ToString("yyyy-MM-dd")
+    });
+});
+
+// Custom show-package server: the list and every download ask for the password. The list's
+// download addresses carry it, as the program downloads a listed package by its address alone.
+bool PasswordAccepted(HttpRequest req) => string.Equals(req.Query["password"].ToString(), gamesPassword, StringComparison.Ordinal);
+IResult WrongPassword() => Results.Json(new { ok = false, error = "Sunucu şifresi hatalı." }, statusCode: StatusCodes.Status401Unauthorized);
+
+app.MapGet("/sunucu/kutuphane/list.php", (HttpRequest req) => PasswordAccepted(req)
+    ? Results.Json(new
+    {
+        ok = true,
+        shows = ShowsIn(Path.Combine(contentRoot, "games"), file => $"{BaseUrl(req)}/sunucu/kutuphane/download.php?file={Uri.EscapeDataString(Path.GetFileName(file))}&password={Uri.EscapeDataString(gamesPassword)}")
+    })
+    : WrongPassword());
+
+app.MapGet("/sunucu/kutuphane/download.php", (HttpRequest req) =>
+{
+    if (!PasswordAccepted(req)) return WrongPassword();
+    string name = Path.GetFileName(req.Query["file"].ToString().Replace('\\', '/'));
+    string full = Path.Combine(contentRoot, "games", name);
+    return name.Length > 0 && File.Exists(full) ? Results.File(full, "application/zip", name) : Results.NotFound();
+});
+
+// Telemetry: each signal (it must name a device and an event) is appended with its arrival time.
+var telemetryLock = new object();
+app.MapPost("/rejiprogrami/telemetry.php", async (HttpRequest req) =>
+{
+    System.Text.Json.JsonDocument signal;
+    try { signal = await System.Text.Json.JsonDocument.ParseAsync(req.Body); }
+    catch (System.Text.Json.JsonException) { return Results.BadRequest(); }
+    using (signal)
+    {
+        var root = signal.RootElement;
+        if (root.ValueKind != System.Text.Json.JsonValueKind.Object
+            || !root.TryGetProperty("deviceId", out var device) || string.IsNullOrWhiteSpace(device.ToString())
+            || !root.TryGetProperty("eventName", out var eventName) || string.IsNullOrWhiteSpace(eventName.ToString()))
+            return Results.BadRequest();
+        string line = System.Text.Json.JsonSerializer.Serialize(new { receivedAtUtc = DateTime.UtcNow, signal = root });
+        lock (telemetryLock)
+        {
+            Directory.CreateDirectory(Path.Combine(contentRoot, "telemetry"));
+            File.AppendAllText(Path.Combine(contentRoot, "telemetry", "received.jsonl"), line + "\n");
+        }
+        return Results.Json(new { ok = true });
+    }
+});
 
 app.Run();
