@@ -682,8 +682,8 @@ namespace LordeVio.ViewModels
             {
                 TrackEditStartTimeText = "00:00";
                 TrackEditEndTimeText = string.Empty;
-                TrackEditFadeInText = "3";
-                TrackEditFadeOutText = "3";
+                TrackEditFadeInText = CueItem.GlobalDefaultFadeInSeconds.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture);
+                TrackEditFadeOutText = CueItem.GlobalDefaultFadeOutSeconds.ToString("0.#", System.Globalization.CultureInfo.InvariantCulture);
                 TrackEditAutoFadeIn = false;
                 TrackEditAutoFollow = false;
                 TrackEditAutoFollowCrossfade = false;
@@ -862,15 +862,6 @@ namespace LordeVio.ViewModels
                     // only one cue is the finale.
                     var prevFinaleTracks = _playlistManager.Items.Where(x => !x.IsSectionHeader && x.IsFinaleTrack && x != editedTarget).ToList();
 
-                    // Title
-                    if (!string.IsNullOrWhiteSpace(TrackEditTitleText))
-                    {
-                        editedTarget.Title = TrackEditTitleText.Trim();
-                    }
-
-                    // Operator Not
-                    editedTarget.CueNote = TrackEditNoteText?.Trim() ?? string.Empty;
-
                     // Hotkey Validation & Reservation Check
                     if (!editedTarget.IsSectionHeader)
                     {
@@ -929,6 +920,15 @@ namespace LordeVio.ViewModels
                         }
                         KeyboardStudioVM.RefreshAll();
                     }
+
+                    // Title
+                    if (!string.IsNullOrWhiteSpace(TrackEditTitleText))
+                    {
+                        editedTarget.Title = TrackEditTitleText.Trim();
+                    }
+
+                    // Operator Not
+                    editedTarget.CueNote = TrackEditNoteText?.Trim() ?? string.Empty;
 
                     if (!editedTarget.IsSectionHeader)
                     {
