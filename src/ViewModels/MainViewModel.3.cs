@@ -70,7 +70,6 @@ namespace LordeVio.ViewModels
         private bool _isStageLocked;
         private int _selectedAudioDevice;
         private int _selectedAuxAudioDevice;
-        private int _selectedPreviewAudioDevice = -1;
         private string _customServerUrlText;
         private string _customServerPasswordText;
         private string _serverConnectionStatusText;
@@ -796,7 +795,7 @@ namespace LordeVio.ViewModels
             ProjectName = string.IsNullOrWhiteSpace(project.ProjectName) ? NewProjectName : project.ProjectName;
             _playlistManager.LoadCues(project.Cues);
             Projection.LoadFromProjectDtos(project.ProjectionItems ?? new List<ProjectionItemDto>(), project.FuayeProjection, project.BaseFolder);
-            // FOYER: Fuaye load of project.Fuaye… (project.BaseFolder)
+            Fuaye.LoadFromProjectData(project);
             PlaylistVM.SelectedCue = _cueManager.NextCue;
         }
 
@@ -805,7 +804,7 @@ namespace LordeVio.ViewModels
             var project = _projectService.CreateProjectData(ProjectName, _playlistManager.Items);
             project.ProjectionItems = Projection.ExportProjectionDtos();
             project.FuayeProjection = Projection.ExportFuayeProjectionDto();
-            // FOYER: project.Fuaye… = Fuaye export
+            Fuaye.ExportToProjectData(project);
             return project;
         }
 
@@ -852,7 +851,7 @@ namespace LordeVio.ViewModels
         /// </summary>
         private bool HasMediaToBundle()
         {
-            return _playlistManager.Items.Any(c => !c.IsSectionHeader) /* FOYER: || foyer tracks */;
+            return _playlistManager.Items.Concat(Fuaye.Items).Any(c => !c.IsSectionHeader);
         }
 
         // The projection's list items and foyer slides travel in gorseller/ with the cue visuals.
@@ -927,7 +926,8 @@ namespace LordeVio.ViewModels
 
         /// <summary>
         /// Copies the show's media next to its project file (sesler/, gorseller/), points the
-        /// cues at the copies and saves the project. A show with no file yet is saved first.
+        /// stage and foyer tracks at the copies and saves the project. A show with no file yet
+        /// is saved first.
         /// </summary>
         private async Task OnBundleMediaAsync()
         {
@@ -945,7 +945,7 @@ namespace LordeVio.ViewModels
             string projectFile = _currentProjectFilePath;
             try
             {
-                int repointed = await _mediaBundler.BundleMediaAsync(_playlistManager.Items, Path.GetDirectoryName(projectFile)!,
+                int repointed = await _mediaBundler.BundleMediaAsync(_playlistManager.Items.Concat(Fuaye.Items).ToList(), Path.GetDirectoryName(projectFile)!,
                     StageProtection.NumberExportedMediaFiles, ExtraVisualPaths(BuildProjectData()));
                 await _projectService.SaveProjectAsync(projectFile, BuildProjectData());
                 MarkProjectDirty();
@@ -1120,35 +1120,19 @@ namespace LordeVio.ViewModels
         }
 
         /// <summary>
-        /// STOP ALL (ESC): cuts the stage, the channels, the effects and the foyer at once. The
-        /// cues stay loaded and cued, and "↩ Recover" (Shift+ESC) plays what was sounding on from
-        /// where it stopped.
+        /// STOP ALL (ESC), after MasterControlViewModel noted what was sounding for its recovery:
+        /// cuts the stage, the channels, the effects and the foyer at once. The cues stay loaded
+        /// and cued, and the projection drops a pending visual (and clears the stage when set to).
         /// </summary>
         private void ExecuteCutStopAll()
         {
             Interlocked.Increment(ref _autoFollowCancelVersion);
-            var sounding = new[] { _audioEngine.SequentialChannel }.Concat(_audioEngine.Channels).Where(c => c.IsPlaying).ToList();
-
             _audioEngine.StopAll();
             StageEffects.StopAllEffects();
             Fuaye.StopActiveAnnouncementAndRestoreFuaye();
             Fuaye.StopFuayeImmediate(false);
             Projection.HandlePanicStopAll();
             ShowToast("■ TÜMÜ DURDURULDU (Cut) — Tüm kanal ve çalma listesi sesleri anında kesildi (Parçalar HAZIR bekliyor).", ToastType.Warning);
-
-            if (sounding.Count > 0)
-            {
-                MasterControlVM.TriggerCustomRecovery(
-                    LocalizationService.Instance.IsEnglish ? "Resume the audio stopped by STOP ALL" : "TÜMÜNÜ DURDUR ile kesilen sesleri devam ettir",
-                    () =>
-                    {
-                        foreach (var channel in sounding)
-                        {
-                            channel.Seek(channel.LastStoppedPosition);
-                            _ = channel.PlayAsync();
-                        }
-                    });
-            }
         }
 
         /// <summary>
@@ -1180,23 +1164,41 @@ namespace LordeVio.ViewModels
         }
 
         /// <summary>
-        /// Copies the stage settings (fade defaults, single-play close, talkover) into the places
-        /// that use them. StageProtectionService calls this when they change, possibly before the
-        /// sub view models exist.
+        /// The stage settings' fade-out time serves the master fade [F] and every cue whose own
+        /// fade-out is 0; a time of 0.1 s or less falls back to 3 s, as the projection's fade
+        /// does. StageProtectionService calls this when the time changes, and could before the
+        /// master control exists.
         /// </summary>
         private void SyncAudioTimingsFromSettings()
         {
-            // FOYER: settings fields
+            double fadeOut = StageProtection.DefaultFadeOutSeconds > 0.1 ? StageProtection.DefaultFadeOutSeconds : 3.0;
+            CueItem.GlobalDefaultFadeOutSeconds = fadeOut;
+            if (MasterControlVM != null) MasterControlVM.MasterFadeOutSeconds = fadeOut;
         }
 
         // ----- Live hotkeys -----
 
+        /// <summary>
+        /// A stage key: each command does what its button does.
+        /// </summary>
         private void OnTheaterCommandTriggered(object? sender, TheaterCommand command)
         {
             switch (command)
             {
+                case TheaterCommand.PlayPause:
+                    MasterControlVM.GoCommand.Execute(null);
+                    break;
                 case TheaterCommand.StopAll:
-                    ExecuteCutStopAll();
+                    MasterControlVM.StopAllCommand.Execute(null);
+                    break;
+                case TheaterCommand.ResumeLastStopped:
+                    MasterControlVM.ResumeLastStoppedCommand.Execute(null);
+                    break;
+                case TheaterCommand.FadeOut:
+                    MasterControlVM.FadeOutCommand.Execute(null);
+                    break;
+                case TheaterCommand.FadeOutChannels:
+                    MasterControlVM.FadeOutChannelsCommand.Execute(null);
                     break;
                 case TheaterCommand.Talkover:
                     MasterControlVM.ToggleTalkoverCommand.Execute(null);
@@ -1204,13 +1206,15 @@ namespace LordeVio.ViewModels
                 case TheaterCommand.CueSelected:
                     CueSelectedTrackOnFreeChannel();
                     break;
+                case TheaterCommand.ToggleTeleprompter:
+                    PlaylistVM.ToggleTeleprompterCommand.Execute(null);
+                    break;
                 case TheaterCommand.ToggleBlackout:
                     Projection.ToggleBlackout();
                     break;
                 case TheaterCommand.ClearAllChannels:
                     RequestClearAllChannelsConfirmation();
                     break;
-                // SUBVMS: PlayPause, ResumeLastStopped, FadeOut, FadeOutChannels, ToggleTeleprompter
             }
         }
 
@@ -1220,26 +1224,19 @@ namespace LordeVio.ViewModels
         /// </summary>
         private void CueSelectedTrackOnFreeChannel()
         {
-            var cue = PlaylistVM.SelectedCue;
-            if (cue == null || cue.IsSectionHeader)
-            {
-                ShowToast("Önce çalma listesinden bir ses parçası seçin!", ToastType.Warning);
-                return;
-            }
-            var channel = _audioEngine.Channels.FirstOrDefault(c => c.CurrentCue == null);
-            if (channel == null)
+            var deck = ChannelViewModels.FirstOrDefault(c => c.Channel.CurrentCue == null);
+            if (deck == null)
             {
                 ShowToast(LocalizationService.Instance.IsEnglish ? "No empty channel is left to cue the track on." : "Parçayı hazırlamak için boş kanal kalmadı.", ToastType.Warning);
                 return;
             }
-            channel.LoadTrack(cue, autoPlay: false);
-            ShowToast($"KANAL {channel.Model.ChannelNumber}: \"{cue.Title}\" hazırlandı", ToastType.Info);
+            deck.CueSelectedCommand.Execute(null);
         }
 
-        // F1–F9: play / pause the mixer channel.
+        // F1–F9: the channel's play / pause.
         private void OnChannelHotkeyTriggered(object? sender, int channelNumber)
         {
-            // SUBVMS: channel view model's play/pause
+            ChannelViewModels.FirstOrDefault(c => c.Model.ChannelNumber == channelNumber)?.PlayPauseCommand.Execute(null);
         }
 
         // A cue's own key starts it on the sequential channel; a pad key plays its effect.
@@ -1247,7 +1244,7 @@ namespace LordeVio.ViewModels
         {
             if (e.Cue != null)
             {
-                _ = _audioEngine.SequentialChannel.PlayCueAsync(e.Cue);
+                PlaylistVM.SequentialChannelVM.LoadCue(e.Cue, autoPlay: true);
             }
             else if (e.EffectPadNumber > 0)
             {
@@ -1256,15 +1253,21 @@ namespace LordeVio.ViewModels
         }
 
         /// <summary>
-        /// Writes the current channel and effect pad shortcuts onto their strips and pads.
+        /// Writes the current shortcuts onto the channel decks and effect pads, and has the
+        /// transport and the playlist read their keys again.
         /// </summary>
         private void SyncChannelAndEffectHotkeyBadges()
         {
-            // SUBVMS: channel badges
+            foreach (var deck in ChannelViewModels)
+            {
+                deck.HotkeyBadge = _hotkeyManager.ChannelBindings.FirstOrDefault(b => b.Number == deck.Model.ChannelNumber)?.DisplayString ?? string.Empty;
+            }
             foreach (var pad in StageEffects.Pads)
             {
                 pad.HotkeyBadge = _hotkeyManager.EffectBindings.FirstOrDefault(b => b.Number == pad.PadNumber)?.DisplayString ?? string.Empty;
             }
+            MasterControlVM.RefreshShortcutBadges();
+            PlaylistVM.RefreshShortcutBadges();
         }
 
         // ----- Channels and sound cards -----
@@ -1277,14 +1280,19 @@ namespace LordeVio.ViewModels
             }
         }
 
+        // One deck per mixer channel of the engine; a deck plays the track selected in the
+        // playlist.
         private void RebuildChannelViewModels()
         {
-            // SUBVMS
+            ChannelViewModels.Clear();
+            foreach (var channel in _audioEngine.Channels)
+            {
+                ChannelViewModels.Add(new ChannelViewModel(channel, () => PlaylistVM.SelectedCue, ShowToast));
+            }
         }
 
         private void OnPreviewAudioDeviceSelected(int deviceIndex)
         {
-            _selectedPreviewAudioDevice = deviceIndex;
             RouteAudioOutput(AudioOutputRole.Preview, deviceIndex, "🎧 Liste Çıkışı (Ön Dinleme) yönlendirildi:");
         }
 
@@ -1331,10 +1339,10 @@ namespace LordeVio.ViewModels
             var settings = _settingsManager.Current;
             _selectedAudioDevice = FindAudioDeviceIndex(settings.StageOutputDeviceId);
             _selectedAuxAudioDevice = FindAudioDeviceIndex(settings.AuxOutputDeviceId);
-            _selectedPreviewAudioDevice = FindAudioDeviceIndex(settings.PreviewOutputDeviceId);
+            PlaylistVM.SelectedPreviewDeviceIndex = FindAudioDeviceIndex(settings.PreviewOutputDeviceId);
             _audioEngine.SetOutputDevice(AudioOutputRole.Stage, _selectedAudioDevice);
             _audioEngine.SetOutputDevice(AudioOutputRole.Aux, _selectedAuxAudioDevice);
-            _audioEngine.SetOutputDevice(AudioOutputRole.Preview, _selectedPreviewAudioDevice);
+            _audioEngine.SetOutputDevice(AudioOutputRole.Preview, PlaylistVM.SelectedPreviewDeviceIndex);
             OnPropertyChanged(nameof(SelectedAudioDevice));
             OnPropertyChanged(nameof(SelectedAuxAudioDevice));
         }
@@ -1357,7 +1365,7 @@ namespace LordeVio.ViewModels
                 var settings = _settingsManager.Current;
                 _selectedAudioDevice = ReopenMovedOutput(AudioOutputRole.Stage, settings.StageOutputDeviceId, _selectedAudioDevice);
                 _selectedAuxAudioDevice = ReopenMovedOutput(AudioOutputRole.Aux, settings.AuxOutputDeviceId, _selectedAuxAudioDevice);
-                _selectedPreviewAudioDevice = ReopenMovedOutput(AudioOutputRole.Preview, settings.PreviewOutputDeviceId, _selectedPreviewAudioDevice);
+                PlaylistVM.SelectedPreviewDeviceIndex = ReopenMovedOutput(AudioOutputRole.Preview, settings.PreviewOutputDeviceId, PlaylistVM.SelectedPreviewDeviceIndex);
                 OnPropertyChanged(nameof(SelectedAudioDevice));
                 OnPropertyChanged(nameof(SelectedAuxAudioDevice));
             }
