@@ -30,8 +30,10 @@ namespace LordeVio.Projects
         /// </summary>
         public async Task<string> CompileToFolderAsync(ProjectData project, string targetFolder, bool numberFiles, IEnumerable<string>? extraVisualPaths = null)
         {
-            var (audio, visuals) = await Task.Run(() => CopyMedia(project.Cues, targetFolder, numberFiles, extraVisualPaths));
-            foreach (var cue in project.Cues.Where(c => !c.IsSectionHeader))
+            // The foyer playlist's audio goes into sesler/ with the stage cues' (numbered after them).
+            var allCues = project.Cues.Concat(project.FuayeCues).ToList();
+            var (audio, visuals) = await Task.Run(() => CopyMedia(allCues, targetFolder, numberFiles, extraVisualPaths));
+            foreach (var cue in allCues.Where(c => !c.IsSectionHeader))
             {
                 if (audio.TryGetValue(cue.FilePath, out var audioName)) cue.FilePath = AudioFolderName + "/" + audioName;
                 if (visuals.TryGetValue(cue.VisualMediaPath, out var visualName)) cue.VisualMediaPath = VisualFolderName + "/" + visualName;

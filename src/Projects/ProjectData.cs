@@ -19,6 +19,14 @@ namespace LordeVio.Projects
         public List<CueItem> Cues { get; set; } = new List<CueItem>();
 
         /// <summary>
+        /// The foyer playlist and the show's start time text ("20:30"), written and read by
+        /// FuayeService.ExportToProjectData / LoadFromProjectData.
+        /// </summary>
+        public List<CueItem> FuayeCues { get; set; } = new List<CueItem>();
+
+        public string FuayeShowStartTime { get; set; } = string.Empty;
+
+        /// <summary>
         /// The folder the project was loaded from (relative media paths are under it); not saved.
         /// The projection's LoadFromProjectDtos takes it as its base folder.
         /// </summary>

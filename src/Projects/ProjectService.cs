@@ -209,6 +209,7 @@ namespace LordeVio.Projects
                     : JsonSerializer.Deserialize<ProjectData>(json, JsonOptions) ?? new ProjectData();
             }
             project.Cues ??= new List<CueItem>();
+            project.FuayeCues ??= new List<CueItem>();
             if (string.IsNullOrWhiteSpace(project.ProjectName))
             {
                 project.ProjectName = StripProjectExtension(Path.GetFileName(filePath));
@@ -272,14 +273,14 @@ namespace LordeVio.Projects
         }
 
         /// <summary>
-        /// Points every cue at a file that exists: the stored path, else the relative path (saved
-        /// with '/') under the project folder, else the file of that name in sesler/ or gorseller/
-        /// or the project folder, else the vault copy. When nothing is found the path stays as
-        /// stored, so the cue shows as missing and can be relinked.
+        /// Points every cue (the foyer's too) at a file that exists: the stored path, else the
+        /// relative path (saved with '/') under the project folder, else the file of that name in
+        /// sesler/ or gorseller/ or the project folder, else the vault copy. When nothing is found
+        /// the path stays as stored, so the cue shows as missing and can be relinked.
         /// </summary>
         private static void ResolveCuePaths(ProjectData project)
         {
-            foreach (var cue in project.Cues)
+            foreach (var cue in project.Cues.Concat(project.FuayeCues))
             {
                 if (cue.IsSectionHeader) continue;
                 cue.FilePath = ResolveMediaPath(cue.FilePath, MediaBundler.AudioFolderName, project);

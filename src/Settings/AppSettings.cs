@@ -60,5 +60,20 @@ namespace LordeVio.Settings
 
         // Effect pads: slight pitch and level variation on every trigger.
         public bool AntiRoboticEffectsEnabled { get; set; } = true;
+
+        // Stage settings (StageProtectionService): the master fade-out time, whether the master
+        // fade takes the mixer channels too, 01_, 02_ … names on export, and the time machine's
+        // instant session backup.
+        public double DefaultFadeOutSeconds { get; set; } = 3.0;
+        public bool FadeOutIncludesChannels { get; set; }
+        public bool NumberExportedMediaFiles { get; set; }
+        public bool TimeMachineEnabled { get; set; } = true;
+
+        // Foyer (FuayeService): the music level (0–1), the minutes before the show at which an
+        // announcement plays (0 = at the start; 10, 5 and 0 have built-in sounds), and the
+        // operator's own announcement files by minute.
+        public double FuayeVolume { get; set; } = 0.4;
+        public System.Collections.Generic.List<int> EnabledAnnouncementMinutes { get; set; } = new() { 10, 5, 0 };
+        public System.Collections.Generic.Dictionary<int, string> CustomAnnouncementFiles { get; set; } = new();
     }
 }
