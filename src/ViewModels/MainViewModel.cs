@@ -136,6 +136,7 @@ namespace LordeVio.ViewModels
                 // A key maps to an effect pad only when the returned pad number is above 0.
                 return _hotkeyManager.TryGetEffectPadNumberOnKeyUp(key) > 0;
             };
+            StageProtection.BackgroundHotkeyManager = _hotkeyManager;
 
             // Otomatik yeniden bağlama (relink) klasörü geri çağırımı
             StageProtection.AutoRelinkFolderCallback = OnAutoRelinkFolderAsync;
