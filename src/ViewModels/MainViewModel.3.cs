@@ -788,7 +788,6 @@ namespace LordeVio.ViewModels
         /// </summary>
         private void ApplyProjectData(ProjectData project)
         {
-            Interlocked.Increment(ref _autoFollowCancelVersion);
             _audioEngine.ClearAllChannels();
             _audioEngine.PreviewPlayer.Stop();
 
