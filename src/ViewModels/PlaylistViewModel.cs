@@ -323,6 +323,14 @@ namespace LordeVio.ViewModels
         }
 
         /// <summary>
+        /// Called when a stage shortcut was moved, so the next cue's badge shows GO's new key.
+        /// </summary>
+        public void RefreshShortcutBadges()
+        {
+            OnPropertyChanged(nameof(GoShortcutBadge));
+        }
+
+        /// <summary>
         /// The stage channel's state, as MainViewModel passes it on (settled, or Stopping at once).
         /// </summary>
         public void OnSequentialChannelStateChanged(ChannelPlaybackState state)
