@@ -23,6 +23,13 @@ namespace LordeVio.ViewModels
         // A recovered track comes back from where it stopped with this short fade-in.
         private const double RecoveryFadeInSeconds = 1.0;
 
+        // Talkover [K] ducks the stage to 20 % and back ("%20 <-> %100"), over a second.
+        private const int TalkoverLevelPercent = 20;
+        private const double TalkoverFadeSeconds = 1.0;
+
+        // The "↩ Kurtar" button stays this long (the settings' default of 5 s).
+        private const int QuickRecoverySeconds = 5;
+
         private readonly IAudioEngine _audioEngine;
         private readonly CueManager _cueManager;
         private readonly Action<string, ToastType> _showToast;
@@ -39,9 +46,6 @@ namespace LordeVio.ViewModels
         private double _masterFadeOutSeconds = 3.0;
         private bool _useVinylBrakeOnMasterFadeOut;
         private bool _isTalkoverActive;
-        private int _talkoverLevelPercent = 20;
-        private double _talkoverFadeSeconds = 1.0;
-        private int _quickRecoverySeconds = 5;
         private float _masterPeakLevel;
 
         private bool _firstGoDone;
@@ -141,33 +145,6 @@ namespace LordeVio.ViewModels
         }
 
         /// <summary>
-        /// The level talkover ducks the stage to, in percent; set from the settings.
-        /// </summary>
-        public int TalkoverLevelPercent
-        {
-            get => _talkoverLevelPercent;
-            set => SetProperty(ref _talkoverLevelPercent, value);
-        }
-
-        /// <summary>
-        /// How long talkover takes to go down or back up; set from the settings.
-        /// </summary>
-        public double TalkoverFadeSeconds
-        {
-            get => _talkoverFadeSeconds;
-            set => SetProperty(ref _talkoverFadeSeconds, value);
-        }
-
-        /// <summary>
-        /// How long the "↩ Kurtar" button stays (5, 10, 15 or 20 s); set from the settings.
-        /// </summary>
-        public int QuickRecoverySeconds
-        {
-            get => _quickRecoverySeconds;
-            set => SetProperty(ref _quickRecoverySeconds, value);
-        }
-
-        /// <summary>
         /// The loudest stage channel (0 to 1), read every meter tick.
         /// </summary>
         public float MasterPeakLevel
@@ -262,7 +239,7 @@ namespace LordeVio.ViewModels
         }
 
         /// <summary>
-        /// Shows the "↩ Kurtar" button for QuickRecoverySeconds; pressing it runs the action. A
+        /// Shows the "↩ Kurtar" button for a few seconds; pressing it runs the action. A
         /// newer recovery replaces a pending one.
         /// </summary>
         public void TriggerCustomRecovery(string description, Action recoveryAction)
@@ -405,7 +382,7 @@ namespace LordeVio.ViewModels
         private void ToggleTalkover()
         {
             IsTalkoverActive = !IsTalkoverActive;
-            int percent = IsTalkoverActive ? Math.Clamp(TalkoverLevelPercent, 0, 100) : 100;
+            int percent = IsTalkoverActive ? TalkoverLevelPercent : 100;
             _audioEngine.SetTalkoverLevel(percent / 100f, TalkoverFadeSeconds);
             _showToast(IsTalkoverActive
                 ? $"🎙️ Konuşma Altı (Fona Çekme) aktif: Genel ses %{percent}'ye çekiliyor (K)"
@@ -438,7 +415,7 @@ namespace LordeVio.ViewModels
         // a press of the button ends it by moving the version on.
         private async Task RunRecoveryCountdownAsync(int version)
         {
-            for (int left = Math.Max(1, QuickRecoverySeconds); left > 0; left--)
+            for (int left = QuickRecoverySeconds; left > 0; left--)
             {
                 QuickRecoverySecondsLeft = left;
                 await Task.Delay(1000);

@@ -187,18 +187,17 @@ namespace LordeVio.Tests
         {
             var engine = new AudioEngine(4);
             var master = Master(engine, new CueManager(engine, new ObservableCollection<CueItem>()));
-            master.TalkoverFadeSeconds = 0.1;
-            Play(engine.Channels[0], Cue("bed", 3));
+            Play(engine.Channels[0], Cue("bed", 4));
             double full = Rms(engine, 0.2);
 
             master.ToggleTalkoverCommand.Execute(null);
-            Rms(engine, 0.2);
+            Rms(engine, 1.0);
             Assert.True(master.IsTalkoverActive);
             Assert.InRange(Rms(engine, 0.2) / full, 0.18, 0.22);
             Assert.Equal("🎙️ Talkover (Ducking) ON: Master volume %20 (K)", _toasts.Last());
 
             master.ToggleTalkoverCommand.Execute(null);
-            Rms(engine, 0.2);
+            Rms(engine, 1.0);
             Assert.InRange(Rms(engine, 0.2) / full, 0.95, 1.05);
         }
 
