@@ -1,4 +1,5 @@
 using System.Windows;
+using LordeVio.ViewModels;
 
 namespace LordeVio
 {
@@ -10,6 +11,7 @@ namespace LordeVio
         public MainWindow()
         {
             InitializeComponent();
+            DataContext = new MainViewModel();
         }
     }
 }
