@@ -828,20 +828,18 @@ namespace LordeVio.ViewModels
             await SaveProjectToAsync(path);
         }
 
-        private async Task<bool> SaveProjectToAsync(string path)
+        private async Task SaveProjectToAsync(string path)
         {
             try
             {
                 await _projectService.SaveProjectAsync(path, BuildProjectData());
                 _currentProjectFilePath = path;
                 ShowToast($"💾 Proje kaydedildi: {ProjectName}", ToastType.Success);
-                return true;
             }
             catch (Exception ex)
             {
                 Debug.WriteLine($"Project could not be saved to {path}: {ex.Message}");
                 ShowToast("Proje kaydedilemedi!", ToastType.Error);
-                return false;
             }
         }
 
