@@ -154,7 +154,7 @@ namespace LordeVio.ViewModels
                 // Otomatik ilk cue seçimi (hiçbir zaman seçili cue yoksa ilkini seç)
                 if (PlaylistVM != null && PlaylistVM.Items.Count > 0 && PlaylistVM.SelectedCue == null)
                 {
-                    PlaylistVM.SelectedCue = PlaylistVM.Items.First();
+                    PlaylistVM.SelectedCue = PlaylistVM.Items.FirstOrDefault(c => !c.IsSectionHeader);
                 }
             });
 
