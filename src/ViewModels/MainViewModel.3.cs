@@ -1176,6 +1176,24 @@ namespace LordeVio.ViewModels
         // ----- Live hotkeys -----
 
         /// <summary>
+        /// A key pressed in the main window: the stage command, channel, pad or cue that owns the
+        /// gesture runs. False when none owns it, so the key goes on to the focused control.
+        /// </summary>
+        public bool HandleWindowKeyDown(Key key, ModifierKeys modifiers)
+        {
+            return _hotkeyManager.ProcessKeyDown(key, modifiers, _playlistManager.Items);
+        }
+
+        /// <summary>
+        /// A key released in the main window: a held effect pad stops and plays its tail.
+        /// </summary>
+        public void HandleWindowKeyUp(Key key)
+        {
+            int pad = _hotkeyManager.TryGetEffectPadNumberOnKeyUp(key);
+            if (pad > 0) StageEffects.ReleasePad(pad);
+        }
+
+        /// <summary>
         /// A stage key: each command does what its button does.
         /// </summary>
         private void OnTheaterCommandTriggered(object? sender, TheaterCommand command)

@@ -231,6 +231,7 @@ namespace LordeVio.ViewModels
                 QuickRecoveryRequested = (desc, action) => MasterControlVM?.TriggerCustomRecovery(desc, action),
                 AutoRelinkFolderRequested = OnAutoRelinkFolderAsync,
                 OpenTrackEditRequested = (cue) => OpenTrackEditModalCommand?.Execute(cue),
+                IsStageLockedGetter = () => IsStageLocked,
                 GoShortcutBadgeGetter = () => _hotkeyManager.GetShortcutBadge(TheaterCommand.PlayPause),
                 Projection = Projection
             };

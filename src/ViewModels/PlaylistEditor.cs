@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LordeVio.Models;
 using LordeVio.Playlist;
 using LordeVio.Services;
@@ -7,9 +8,10 @@ using LordeVio.Services;
 namespace LordeVio.ViewModels
 {
     /// <summary>
-    /// The playlist's undoable edits: the undo / redo history behind Ctrl+Z and Ctrl+Y, and the
-    /// split of a cue in two. PlaylistViewModel runs them; they are kept apart from it because its
-    /// list view needs WPF, and these need nothing of it.
+    /// The playlist's undoable edits: the undo / redo history behind Ctrl+Z and Ctrl+Y, the
+    /// split of a cue in two, and the act dividers and removals of the playlist's buttons.
+    /// PlaylistViewModel runs them; they are kept apart from it because its list view needs WPF,
+    /// and these need nothing of it.
     /// </summary>
     public class PlaylistEditor
     {
@@ -154,6 +156,54 @@ namespace LordeVio.ViewModels
 
             _showToast($"✂ \"{title}\" {CueItem.FormatSecondsToClock(seconds)} noktasından [1. Bölüm] ve [2. Bölüm] olarak ikiye bölündü!", ToastType.Success);
             return second;
+        }
+
+        /// <summary>
+        /// Puts an act divider at the index (the end when it is past it), titled by its place
+        /// among the dividers: "2. PERDE" / "ACT 2". Dividers take no cue number.
+        /// </summary>
+        public CueItem AddSectionHeader(int index)
+        {
+            var items = _playlistManager.Items;
+            int number = items.Count(c => c.IsSectionHeader) + 1;
+            var header = new CueItem
+            {
+                IsSectionHeader = true,
+                Title = LocalizationService.Instance.IsEnglish ? $"ACT {number}" : $"{number}. PERDE"
+            };
+            items.Insert(Math.Clamp(index, 0, items.Count), header);
+            _playlistManager.RenumberCues();
+            _showToast(LocalizationService.Instance.IsEnglish
+                ? $"🗂️ \"{header.Title}\" act divider added (rename it with ✏)"
+                : $"🗂️ \"{header.Title}\" bölüm ayracı eklendi (✏ ile adını değiştirebilirsiniz)", ToastType.Success);
+            return header;
+        }
+
+        /// <summary>
+        /// Takes a cue out of the playlist; Ctrl+Z puts it back at its place. A channel that has
+        /// it loaded keeps it.
+        /// </summary>
+        public bool RemoveCue(CueItem cue)
+        {
+            var items = _playlistManager.Items;
+            int index = items.IndexOf(cue);
+            if (index < 0) return false;
+
+            items.RemoveAt(index);
+            _playlistManager.RenumberCues();
+            PushUndoAction($"\"{cue.Title}\" silindi",
+                undo: () =>
+                {
+                    items.Insert(Math.Min(index, items.Count), cue);
+                    _playlistManager.RenumberCues();
+                },
+                redo: () =>
+                {
+                    items.Remove(cue);
+                    _playlistManager.RenumberCues();
+                });
+            _showToast($"🗑 \"{cue.Title}\" silindi (Geri almak için Ctrl+Z)", ToastType.Info);
+            return true;
         }
 
         private sealed record UndoStep(string Description, Action Undo, Action Redo);

@@ -23,6 +23,7 @@ namespace LordeVio.ViewModels
         private readonly PlaylistManager _playlistManager;
         private readonly CueManager _cueManager;
         private readonly IAudioEngine _audioEngine;
+        private readonly IDialogService _dialogService;
         private readonly Action<string, ToastType> _showToast;
         private readonly Action<int> _onPreviewAudioDeviceSelected;
         private readonly PlaylistEditor _editor;
@@ -52,6 +53,7 @@ namespace LordeVio.ViewModels
             _playlistManager = playlistManager;
             _cueManager = cueManager;
             _audioEngine = audioEngine;
+            _dialogService = dialogService;
             Fuaye = fuaye;
             StageProtection = stageProtection;
             _showToast = showToast;
@@ -115,6 +117,25 @@ namespace LordeVio.ViewModels
                 if (cue != null) OpenTrackEditRequested?.Invoke(cue);
             });
             AutoRelinkFolderCommand = new AsyncRelayCommand(() => AutoRelinkFolderRequested?.Invoke() ?? Task.CompletedTask);
+
+            AddFilesCommand = new AsyncRelayCommand(AddFilesAsync);
+            AddSectionHeaderCommand = new RelayCommand(() =>
+            {
+                if (IsRefusedByStageLock()) return;
+                int index = SelectedCue != null ? Items.IndexOf(SelectedCue) + 1 : Items.Count;
+                SelectedCue = _editor.AddSectionHeader(index);
+            });
+            RemoveSelectedCueCommand = new RelayCommand(() =>
+            {
+                var cue = SelectedCue;
+                if (cue == null || IsRefusedByStageLock()) return;
+                int index = Items.IndexOf(cue);
+                if (_editor.RemoveCue(cue))
+                {
+                    // The selection moves to the cue that took the removed one's place.
+                    SelectedCue = Items.Count == 0 ? null : Items[Math.Min(index, Items.Count - 1)];
+                }
+            });
         }
 
         /// <summary>
@@ -130,6 +151,12 @@ namespace LordeVio.ViewModels
         public Func<Task>? AutoRelinkFolderRequested { get; init; }
 
         public Action<CueItem>? OpenTrackEditRequested { get; init; }
+
+        /// <summary>
+        /// The live stage lock; while it is on, the playlist's buttons add and remove nothing, as
+        /// the track editor edits nothing.
+        /// </summary>
+        public Func<bool>? IsStageLockedGetter { get; init; }
 
         /// <summary>
         /// The key of GO, shown on the next cue's badge.
@@ -288,6 +315,21 @@ namespace LordeVio.ViewModels
         public ICommand AutoRelinkFolderCommand { get; }
 
         /// <summary>
+        /// Adds audio files the operator picks (several at once) at the end of the playlist.
+        /// </summary>
+        public ICommand AddFilesCommand { get; }
+
+        /// <summary>
+        /// Adds an act divider after the selected cue (at the end when none is selected).
+        /// </summary>
+        public ICommand AddSectionHeaderCommand { get; }
+
+        /// <summary>
+        /// Removes the selected cue; Ctrl+Z brings it back.
+        /// </summary>
+        public ICommand RemoveSelectedCueCommand { get; }
+
+        /// <summary>
         /// Records an edit for Ctrl+Z / Ctrl+Y; undo and redo run on the UI thread.
         /// </summary>
         public void PushUndoAction(string description, Action undo, Action redo)
@@ -362,6 +404,28 @@ namespace LordeVio.ViewModels
                 TeleprompterRemainingText = string.Empty;
                 IsTeleprompterEndingSoon = false;
             }
+        }
+
+        private async Task AddFilesAsync()
+        {
+            if (IsRefusedByStageLock()) return;
+            var files = _dialogService.ShowOpenFileDialog(
+                LocalizationService.Instance.IsEnglish ? "Add Audio Files to the Playlist" : "Çalma Listesine Ses Dosyası Ekle",
+                "Ses Dosyaları (*.mp3;*.wav;*.flac;*.ogg;*.m4a;*.aac)|*.mp3;*.wav;*.flac;*.ogg;*.m4a;*.aac|Tüm Dosyalar (*.*)|*.*",
+                multiSelect: true);
+            if (files == null || files.Length == 0) return;
+
+            int added = await _playlistManager.AddFilesAsync(files);
+            if (added > 0) _showToast($"🎵 {added} ses dosyası listeye eklendi", ToastType.Success);
+        }
+
+        private bool IsRefusedByStageLock()
+        {
+            if (IsStageLockedGetter?.Invoke() != true) return false;
+            _showToast(LocalizationService.Instance.IsEnglish
+                ? "🔒 The playlist cannot be changed while Stage Lock is active."
+                : "🔒 Sahne kilidi açıkken çalma listesi değiştirilemez.", ToastType.Warning);
+            return true;
         }
 
         // An undone or redone edit may have changed any cue, the next one's visual too.

@@ -116,6 +116,31 @@ namespace LordeVio.Tests
         }
 
         [Fact]
+        public void ActDividersTakeNoNumberAndARemovedCueComesBackInItsPlace()
+        {
+            var manager = new PlaylistManager();
+            var (a, b, c) = (new CueItem { Title = "A" }, new CueItem { Title = "B" }, new CueItem { Title = "C" });
+            manager.LoadCues(new[] { a, b, c });
+            var editor = new PlaylistEditor(manager, Toast);
+
+            var act = editor.AddSectionHeader(1);
+            Assert.Equal(new[] { a, act, b, c }, manager.Items);
+            Assert.Equal(("ACT 1", true, "", "2"), (act.Title, act.IsSectionHeader, act.CueNumber, b.CueNumber));
+
+            Assert.True(editor.RemoveCue(b));
+            Assert.Equal(new[] { a, act, c }, manager.Items);
+            Assert.Equal("2", c.CueNumber);
+            Assert.Equal("🗑 \"B\" removed (Press Ctrl+Z to undo)", _toasts.Last());
+            Assert.False(editor.RemoveCue(b));
+
+            editor.Undo();
+            Assert.Equal(new[] { a, act, b, c }, manager.Items);
+            Assert.Equal(("2", "3"), (b.CueNumber, c.CueNumber));
+            editor.Redo();
+            Assert.Equal(new[] { a, act, c }, manager.Items);
+        }
+
+        [Fact]
         public void SplitRefusesATrackOrRangeTooShort()
         {
             var manager = new PlaylistManager();
