@@ -9,6 +9,8 @@ using Xunit;
 namespace LordeVio.Tests
 {
     /// <summary>The sound library against stubs/LocalServer (see LocalServer).</summary>
+    // These share the sound archive in the test home, which the built-in catalogue writes once.
+    [Collection("Sound archive")]
     public class LibraryCatalogTests
     {
         private readonly LibraryCatalogService _service = new LibraryCatalogService();

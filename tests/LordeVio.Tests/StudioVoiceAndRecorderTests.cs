@@ -13,6 +13,8 @@ namespace LordeVio.Tests
     /// Studio voice against stubs/LocalServer (see LocalServer), and the recorder's save step.
     /// The device-based proxy's refusal is in LibraryCatalogTests.
     /// </summary>
+    // These share the sound archive in the test home, which the built-in catalogue writes once.
+    [Collection("Sound archive")]
     public class StudioVoiceAndRecorderTests
     {
         private const string LibraryVoice = "a7szPDUwPb1k04sfgVRx";

@@ -12,6 +12,8 @@ using Xunit;
 namespace LordeVio.Tests
 {
     /// <summary>Updates, the show-package library and telemetry against stubs/LocalServer (see LocalServer).</summary>
+    // These share the sound archive in the test home, which the built-in catalogue writes once.
+    [Collection("Sound archive")]
     public class UpdateGamesTelemetryTests
     {
         private static string GamesFolder(string name) =>
