@@ -197,6 +197,23 @@ namespace LordeVio.ViewModels
 
         public string MultiPlayButtonText => LocalizationService.Get(_audioEngine.IsMultiPlayEnabled ? "Mixer.MultiPlayOnText" : "Mixer.MultiPlayOffText");
 
+        private ICommand? _toggleMultiPlayCommand;
+
+        /// <summary>
+        /// The button that shows MultiPlayButtonText: switches between several channels sounding
+        /// at once and single play, where a new channel stops the others. Saved at once.
+        /// </summary>
+        public ICommand ToggleMultiPlayCommand => _toggleMultiPlayCommand ??= new RelayCommand(() =>
+        {
+            _audioEngine.IsMultiPlayEnabled = !_audioEngine.IsMultiPlayEnabled;
+            _settingsManager.Current.IsMultiPlayEnabled = _audioEngine.IsMultiPlayEnabled;
+            _settingsManager.Save();
+            OnPropertyChanged(nameof(MultiPlayButtonText));
+            ShowToast(_audioEngine.IsMultiPlayEnabled
+                ? "🔊 ÇOKLU ÇAL: ON — Birden fazla kanal aynı anda üst üste çalabilir."
+                : "🎯 ÇOKLU ÇAL: OFF (TEK ÇAL) — Yeni kanal başladığında önceki kanallar anında kapatılır.", ToastType.Info);
+        });
+
         // ----- Mixer channels -----
 
         public bool CanAddChannel => _audioEngine.CanAddChannel;
