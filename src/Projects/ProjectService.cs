@@ -246,13 +246,22 @@ namespace LordeVio.Projects
 
         /// <summary>
         /// Unpacks a .plato.zip into app-data\Packages\(name), replacing an earlier install of
-        /// the same package, and returns that folder.
+        /// the same package (or beside it while its files are in use), and returns that folder.
         /// </summary>
         private static string InstallPackage(string zipPath)
         {
             string name = SanitizeFileName(StripProjectExtension(Path.GetFileName(zipPath)));
             string target = Path.Combine(GetAppDataFolder(), "Packages", name);
-            if (Directory.Exists(target)) Directory.Delete(target, true);
+            try
+            {
+                if (Directory.Exists(target)) Directory.Delete(target, true);
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                // The show loaded from the earlier install still holds its files open (a cue on a
+                // channel, a stage video), so this install goes into a folder of its own.
+                target += "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss_fff");
+            }
             ZipFile.ExtractToDirectory(zipPath, target);
             return target;
         }

@@ -251,13 +251,16 @@ namespace LordeVio.Services
             try
             {
                 using var process = Process.Start(psi)!;
+                // Both pipes are read while the time limit runs: a blocking read of stdout would
+                // wait for a hung ffprobe for ever.
                 var stderr = process.StandardError.ReadToEndAsync();
-                json = process.StandardOutput.ReadToEnd();
+                var stdout = process.StandardOutput.ReadToEndAsync();
                 if (!process.WaitForExit(30_000))
                 {
                     try { process.Kill(); } catch { }
                     return false;
                 }
+                json = stdout.Result;
                 _ = stderr.Result;
                 if (process.ExitCode != 0) return false;
             }

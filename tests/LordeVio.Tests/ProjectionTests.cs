@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using LordeVio.Models;
@@ -157,47 +156,5 @@ namespace LordeVio.Tests
             screen.IsDisabled = true;
             Assert.Equal(new[] { screen }, reported);
         }
-    }
-
-    public class ProjectionDtoTests
-    {
-        private static readonly JsonSerializerOptions Options = new() { WriteIndented = true, PropertyNameCaseInsensitive = true };
-
-        private static void AssertSameProperties<T>(T expected, T actual)
-        {
-            foreach (var p in typeof(T).GetProperties().Where(p => p.PropertyType.IsValueType || p.PropertyType == typeof(string)))
-            {
-                Assert.True(Equals(p.GetValue(expected), p.GetValue(actual)), $"{p.Name}: {p.GetValue(expected)} vs {p.GetValue(actual)}");
-            }
-        }
-
-        [Fact]
-        public void ProjectionAndFoyerDataSurviveTheProjectFile()
-        {
-            var item = new ProjectionItemDto
-            {
-                GuidId = Guid.NewGuid(), Index = 2, Title = "Fırtına", CueNote = "Işık 3", FileName = "firtina.mp4",
-                FilePath = @"C:\Gösteri\firtina.mp4", RelativePath = "gorseller/firtina.mp4", DurationSeconds = 42.5,
-                TransitionType = "Cut", FadeSeconds = 0.8, Loop = true, FitMode = "UniformToFill", StartTimeSeconds = 1.5,
-                EndTimeSeconds = 40, AudioMode = nameof(ProjectionAudioMode.BackgroundLow), Volume = 0.25f, AudioFadeInSeconds = 2,
-                StageAudioInteraction = nameof(ProjectionStageAudioInteraction.FadeOutPlaylist), FadeIncludesMixerChannels = true,
-                EndBehavior = nameof(ProjectionEndBehavior.BlackoutOnEnd), IsPlayed = true
-            };
-            var foyer = new FuayeProjectionDto
-            {
-                EnabledOnFuaye = true, ShowWelcomeText = true, WelcomeTitle = "Hoş geldiniz", WelcomeSubtitle = "İyi seyirler",
-                ShowCountdown = true, OverlayPosition = "BottomLeft", SlideDurationSeconds = 12, VideoMuted = true,
-                Slides = { new FuayeProjectionSlideDto { Title = "Afiş", FileName = "afis.png", FilePath = "/a/afis.png", RelativePath = "gorseller/afis.png" } }
-            };
-
-            var items = JsonSerializer.Deserialize<List<ProjectionItemDto>>(JsonSerializer.Serialize(new List<ProjectionItemDto> { item }, Options), Options)!;
-            var foyerBack = JsonSerializer.Deserialize<FuayeProjectionDto>(JsonSerializer.Serialize(foyer, Options), Options)!;
-
-            AssertSameProperties(item, Assert.Single(items));
-            AssertSameProperties(foyer, foyerBack);
-            AssertSameProperties(foyer.Slides[0], Assert.Single(foyerBack.Slides));
-            Assert.True(Enum.TryParse(items[0].AudioMode, true, out ProjectionAudioMode mode) && mode == ProjectionAudioMode.BackgroundLow);
-        }
-
     }
 }

@@ -36,11 +36,31 @@ namespace LordeVio.Tests
             project.FuayeShowStartTime = "20:30";
             project.ProjectionItems.Add(new ProjectionItemDto
             {
-                GuidId = Guid.NewGuid(), Index = 1, Title = "Afiş", FileName = Path.GetFileName(picture), FilePath = picture,
-                RelativePath = "gorseller/" + Path.GetFileName(picture), EndBehavior = nameof(ProjectionEndBehavior.HoldOnScreen)
+                GuidId = Guid.NewGuid(), Index = 1, Title = "Afiş", CueNote = "Işık 3", FileName = Path.GetFileName(picture), FilePath = picture,
+                RelativePath = "gorseller/" + Path.GetFileName(picture), DurationSeconds = 42.5, TransitionType = "Cut", FadeSeconds = 0.8,
+                Loop = true, FitMode = "UniformToFill", StartTimeSeconds = 1.5, EndTimeSeconds = 40,
+                AudioMode = nameof(ProjectionAudioMode.BackgroundLow), Volume = 0.25f, AudioFadeInSeconds = 2,
+                StageAudioInteraction = nameof(ProjectionStageAudioInteraction.FadeOutPlaylist), FadeIncludesMixerChannels = true,
+                EndBehavior = nameof(ProjectionEndBehavior.BlackoutOnEnd), IsPlayed = true
             });
-            project.FuayeProjection = new FuayeProjectionDto { WelcomeTitle = "Hoş geldiniz", ShowCountdown = true };
+            project.FuayeProjection = new FuayeProjectionDto
+            {
+                EnabledOnFuaye = true, ShowWelcomeText = true, WelcomeTitle = "Hoş geldiniz", WelcomeSubtitle = "İyi seyirler",
+                ShowCountdown = true, OverlayPosition = "BottomLeft", SlideDurationSeconds = 12, VideoMuted = true,
+                Slides = { new FuayeProjectionSlideDto { Title = "Afiş", FileName = "afis.png", FilePath = picture, RelativePath = "gorseller/afis.png" } }
+            };
             return project;
+        }
+
+        /// <summary>
+        /// Every value and text property is equal.
+        /// </summary>
+        private static void AssertSameProperties<T>(T expected, T actual)
+        {
+            foreach (var p in typeof(T).GetProperties().Where(p => p.PropertyType.IsValueType || p.PropertyType == typeof(string)))
+            {
+                Assert.True(Equals(p.GetValue(expected), p.GetValue(actual)), $"{p.Name}: {p.GetValue(expected)} vs {p.GetValue(actual)}");
+            }
         }
 
         [Fact]
@@ -55,8 +75,9 @@ namespace LordeVio.Tests
             Assert.Equal("Uvertür", Assert.Single(loaded.Cues).Title);
             Assert.Equal("Fuaye 1", Assert.Single(loaded.FuayeCues).Title);
             Assert.Equal("20:30", loaded.FuayeShowStartTime);
-            Assert.Equal("Afiş", Assert.Single(loaded.ProjectionItems).Title);
-            Assert.Equal("Hoş geldiniz", loaded.FuayeProjection!.WelcomeTitle);
+            AssertSameProperties(project.ProjectionItems[0], Assert.Single(loaded.ProjectionItems));
+            AssertSameProperties(project.FuayeProjection, loaded.FuayeProjection);
+            AssertSameProperties(project.FuayeProjection!.Slides[0], Assert.Single(loaded.FuayeProjection!.Slides));
             Assert.Null(loaded.SessionNextCueId);
 
             project.SessionNextCueId = project.Cues[0].Id;
