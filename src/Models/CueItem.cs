@@ -15,8 +15,6 @@ namespace LordeVio.Models
     /// </summary>
     public class CueItem : ObservableObject
     {
-        private static readonly string[] VideoExtensions = { ".mp4", ".mov", ".wmv", ".m4v", ".avi", ".mkv", ".webm", ".mts", ".mxf" };
-
         /// <summary>
         /// The fades used by every cue whose own fade is 0; set from the settings.
         /// </summary>
@@ -160,8 +158,7 @@ namespace LordeVio.Models
         /// A cue whose file is a video plays on the stage screen itself, not on a sound channel.
         /// </summary>
         [JsonIgnore]
-        public bool IsStandaloneVideoCue =>
-            !IsSectionHeader && VideoExtensions.Contains(Path.GetExtension(_filePath ?? string.Empty).ToLowerInvariant());
+        public bool IsStandaloneVideoCue => !IsSectionHeader && ProjectionMediaHelper.IsVideoFile(_filePath);
 
         [JsonIgnore]
         public bool FileExists => !string.IsNullOrWhiteSpace(_filePath) && File.Exists(_filePath);
