@@ -394,7 +394,8 @@ namespace LordeVio.Playback
 
         private void OnVoiceFinished(CueVoice voice, bool endedNaturally)
         {
-            bool followRaised = voice.FollowRaised;
+            // A fade-out or brake that runs into the cue's end was a stop: it follows nothing.
+            bool followRaised = voice.FollowRaised || voice.IsStopping;
             if (!endedNaturally) LastStoppedPosition = voice.Position;
             QueueEnded(voice.Cue);
             voice.Rewind();
