@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Threading;
 using LordeVio.Audio.SampleProviders;
 using LordeVio.Models;
 using LordeVio.Projects;
@@ -18,11 +19,16 @@ namespace LordeVio.Audio
     /// into the effects folder and remembered there (EffectPads.json). Tap: play / stop. Hold
     /// (holdToPlay): the sound repeats while held, and on release the pad's tail sound plays
     /// when it is switched on. With anti-robotic variation, every trigger gets a slightly
-    /// different pitch and level.
+    /// different pitch and level. A pad's IsPlaying follows its sound, which ends on the audio
+    /// output's thread; the pads are changed on the thread the player was built on (the UI).
     /// </summary>
     public class StageEffectsPlayer
     {
         private const string StateFileName = "EffectPads.json";
+
+        // A key held down longer than this is a hold (sustain, then the tail); a shorter press is
+        // a tap, whose sound plays out once.
+        private const long HoldMilliseconds = 400;
 
         // Title (Turkish, English) and icon of each pad's built-in sound, pads 1 to 9.
         private static readonly (string Tr, string En, string Icon)[] DefaultPads =
@@ -40,8 +46,10 @@ namespace LordeVio.Audio
 
         private readonly IAudioEngine _audioEngine;
         private readonly Action<string, ToastType>? _showToast;
-        private readonly Dictionary<int, (ISampleProvider Input, EffectVoiceSampleProvider Voice)> _active =
-            new Dictionary<int, (ISampleProvider, EffectVoiceSampleProvider)>();
+        private readonly SynchronizationContext? _uiContext = SynchronizationContext.Current;
+        // The sound each pad started last, and when (Environment.TickCount64).
+        private readonly Dictionary<int, (EffectVoiceSampleProvider Voice, long StartedAt)> _active =
+            new Dictionary<int, (EffectVoiceSampleProvider, long)>();
 
         public StageEffectsPlayer(IAudioEngine audioEngine, Action<string, ToastType> showToast)
         {
@@ -79,7 +87,7 @@ namespace LordeVio.Audio
 
         /// <summary>
         /// Key down (or a click) on a pad: a pad that sounds stops, otherwise it starts. With
-        /// holdToPlay its sound repeats until ReleasePad.
+        /// holdToPlay (a key) its sound repeats until ReleasePad.
         /// </summary>
         public void TriggerPad(int padNumber, bool holdToPlay = false)
         {
@@ -101,23 +109,29 @@ namespace LordeVio.Audio
                     : $"⚡ Efekt {padNumber} için çalınabilir bir ses yok.", ToastType.Warning);
                 return;
             }
-            Play(padNumber, pad.Sound, holdToPlay);
+            Play(pad, pad.Sound, holdToPlay);
         }
 
         /// <summary>
-        /// Key up on a held pad: its repeating sound stops and the tail sound plays when the pad
-        /// has one switched on. A tap's release does nothing, so the sound plays out.
+        /// Key up on a pad started with holdToPlay. After a hold its repeating sound stops and
+        /// the tail sound plays when the pad has one switched on; after a tap the sound plays out
+        /// once.
         /// </summary>
         public void ReleasePad(int padNumber)
         {
             var pad = FindPad(padNumber);
             if (pad == null || !_active.TryGetValue(padNumber, out var running) || !running.Voice.Loop) return;
 
+            if (Environment.TickCount64 - running.StartedAt < HoldMilliseconds)
+            {
+                running.Voice.Loop = false;
+                return;
+            }
             running.Voice.Stop();
             _active.Remove(padNumber);
             if (pad.IsTailEnabled && pad.TailSound != null)
             {
-                Play(padNumber, pad.TailSound, loop: false);
+                Play(pad, pad.TailSound, loop: false);
             }
         }
 
@@ -218,17 +232,29 @@ namespace LordeVio.Audio
 
         private StageEffectPadItem? FindPad(int padNumber) => Pads.FirstOrDefault(p => p.PadNumber == padNumber);
 
-        private void Play(int padNumber, float[] sound, bool loop)
+        private void Play(StageEffectPadItem pad, float[] sound, bool loop)
         {
             var voice = new EffectVoiceSampleProvider(sound) { Loop = loop };
+            // The pad shows it sounds until its last sound ends (a tail replaces the held sound).
+            voice.Finished = () => RunOnUiThread(() =>
+            {
+                if (!_active.TryGetValue(pad.PadNumber, out var latest) || latest.Voice == voice) pad.IsPlaying = false;
+            });
             var dsp = new TheaterDspSampleProvider(voice);
             if (IsAntiRoboticEnabled)
             {
                 dsp.PlaybackSpeed = 1f + (float)(Random.Shared.NextDouble() * 2 - 1) * 0.03f;
                 dsp.LufsGainDb = (float)(Random.Shared.NextDouble() * 2 - 1);
             }
-            _active[padNumber] = (dsp, voice);
+            _active[pad.PadNumber] = (voice, Environment.TickCount64);
+            pad.IsPlaying = true;
             _audioEngine.PlayEffect(dsp);
+        }
+
+        private void RunOnUiThread(Action action)
+        {
+            if (_uiContext == null || SynchronizationContext.Current == _uiContext) action();
+            else _uiContext.Post(_ => action(), null);
         }
 
         private void StopPad(int padNumber)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using LordeVio.Audio;
 using LordeVio.Cues;
@@ -147,6 +148,16 @@ namespace LordeVio.Tests
             Rms(engine.StageOutput, 0.5);
             Assert.Same(second, engine.SequentialChannel.CurrentCue);
             Assert.Same(third, cues.NextCue);
+
+            // So does a fade-out that runs into the cue's end.
+            second.AutoFollowDelaySeconds = 0;
+            Done(engine.SequentialChannel.PlayCueAsync(second));
+            cues.NextCue = third;
+            Rms(engine.StageOutput, 0.8);
+            engine.SequentialChannel.FadeOut(0.5);
+            Rms(engine.StageOutput, 0.5);
+            Assert.Same(second, engine.SequentialChannel.CurrentCue);
+            Assert.Same(third, cues.NextCue);
         }
 
         [Fact]
@@ -248,6 +259,36 @@ namespace LordeVio.Tests
             Assert.False(pad.IsCustom);
             Assert.Equal(before, Rms(engine.StageOutput, 0.2), 3);
             Assert.False(File.Exists(Path.Combine(StageEffectsPlayer.GetEffectsFolderPath(), "Pad1_knock.wav")));
+        }
+
+        [Fact]
+        public void AKeyTapPlaysThePadOutAndAHoldSustainsItThenPlaysItsTail()
+        {
+            var engine = new AudioEngine(4);
+            var effects = new StageEffectsPlayer(engine, (_, _) => { });
+            var pad = effects.Pads.Single(p => p.PadNumber == 3);
+            effects.AssignCustomEffectFile(3, Wav("bell", 0.5));
+            effects.AssignTailEffectFile(3, Wav("bell-tail", 0.3));
+
+            // A tap: the sound plays out once, without the tail.
+            effects.TriggerPad(3, holdToPlay: true);
+            effects.ReleasePad(3);
+            Assert.True(pad.IsPlaying);
+            Assert.True(Rms(engine.StageOutput, 0.4) > 0.2);
+            Rms(engine.StageOutput, 0.1);
+            Assert.Equal(0, Rms(engine.StageOutput, 0.3));
+            Assert.False(pad.IsPlaying);
+
+            // A hold: the sound repeats while the key is down, then the tail plays once.
+            effects.TriggerPad(3, holdToPlay: true);
+            Thread.Sleep(450);
+            Rms(engine.StageOutput, 1.0);
+            Assert.True(Rms(engine.StageOutput, 0.2) > 0.2);
+            effects.ReleasePad(3);
+            Assert.True(Rms(engine.StageOutput, 0.25) > 0.2);
+            Rms(engine.StageOutput, 0.1);
+            Assert.Equal(0, Rms(engine.StageOutput, 0.2));
+            Assert.False(pad.IsPlaying);
         }
 
         [Fact]

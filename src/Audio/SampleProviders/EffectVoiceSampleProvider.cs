@@ -6,7 +6,7 @@ namespace LordeVio.Audio.SampleProviders
     /// <summary>
     /// Plays a decoded effect sound (mix format) once, or over and over while Loop is on. Stop
     /// fades it out in a few milliseconds, so a cut does not click. Once finished it returns
-    /// nothing, which takes it out of the mix.
+    /// nothing, which takes it out of the mix, and calls Finished (on the reading thread).
     /// </summary>
     public sealed class EffectVoiceSampleProvider : ISampleProvider
     {
@@ -27,6 +27,8 @@ namespace LordeVio.Audio.SampleProviders
         public bool Loop { get; set; }
 
         public bool IsFinished => _isFinished;
+
+        public Action? Finished { get; set; }
 
         public void Stop()
         {
@@ -63,6 +65,7 @@ namespace LordeVio.Audio.SampleProviders
             }
 
             if (written < buffer.Length) _isFinished = true;
+            if (_isFinished) Finished?.Invoke();
             return written;
         }
     }
