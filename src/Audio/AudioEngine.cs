@@ -38,11 +38,11 @@ namespace LordeVio.Audio
         public AudioEngine(int channelCount)
         {
             _uiContext = SynchronizationContext.Current;
-            FixedChannelCount = Math.Clamp(channelCount, 1, MaxChannels);
+            channelCount = Math.Clamp(channelCount, 1, MaxChannels);
 
             SequentialChannel = new AudioChannelPlayer(this, 0, isSequential: true, isPreview: false);
             AttachStageChannel(SequentialChannel);
-            for (int i = 0; i < FixedChannelCount; i++)
+            for (int i = 0; i < channelCount; i++)
             {
                 var channel = new AudioChannelPlayer(this, i + 1, isSequential: false, isPreview: false);
                 _channels.Add(channel);
@@ -78,8 +78,6 @@ namespace LordeVio.Audio
 
         public IMediaPlayer PreviewPlayer => _previewPlayer;
 
-        public int FixedChannelCount { get; }
-
         public bool CanAddChannel => _channels.Count < MaxChannels;
 
         public bool IsMultiPlayEnabled { get; set; } = true;
@@ -96,18 +94,6 @@ namespace LordeVio.Audio
             var channel = new AudioChannelPlayer(this, _channels.Count + 1, isSequential: false, isPreview: false);
             _channels.Add(channel);
             AttachStageChannel(channel);
-            ChannelsChanged?.Invoke(this, EventArgs.Empty);
-            return true;
-        }
-
-        public bool RemoveLastChannel()
-        {
-            if (_channels.Count <= FixedChannelCount) return false;
-            var channel = _channels[^1];
-            channel.Eject();
-            _channels.RemoveAt(_channels.Count - 1);
-            _stageMixer.RemoveMixerInput(channel.Output);
-            _auxMixer.RemoveMixerInput(channel.AuxTap!);
             ChannelsChanged?.Invoke(this, EventArgs.Empty);
             return true;
         }
@@ -169,8 +155,6 @@ namespace LordeVio.Audio
         }
 
         public void PlayEffect(ISampleProvider voice) => _stageMixer.AddMixerInput(voice);
-
-        public void StopEffect(ISampleProvider voice) => _stageMixer.RemoveMixerInput(voice);
 
         public void Dispose()
         {

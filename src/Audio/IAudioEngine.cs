@@ -14,7 +14,7 @@ namespace LordeVio.Audio
     public interface IAudioEngine
     {
         /// <summary>
-        /// The mixer channel list changed (a channel was added or removed).
+        /// The mixer channel list changed (a channel was added).
         /// </summary>
         event EventHandler? ChannelsChanged;
 
@@ -36,12 +36,6 @@ namespace LordeVio.Audio
 
         IMediaPlayer PreviewPlayer { get; }
 
-        /// <summary>
-        /// The channels that are always there (the constructor's count); more can be added up to
-        /// AudioEngine.MaxChannels.
-        /// </summary>
-        int FixedChannelCount { get; }
-
         bool CanAddChannel { get; }
 
         /// <summary>
@@ -59,12 +53,10 @@ namespace LordeVio.Audio
         /// </summary>
         Func<CueItem, Task>? PrepareStageVisualBeforePlayAsync { get; set; }
 
-        bool AddChannel();
-
         /// <summary>
-        /// Removes the last added channel; the fixed ones stay (false then).
+        /// Adds a mixer channel, up to AudioEngine.MaxChannels (false then).
         /// </summary>
-        bool RemoveLastChannel();
+        bool AddChannel();
 
         /// <summary>
         /// Cuts the sequential channel and every mixer channel; the cues stay loaded.
@@ -93,7 +85,5 @@ namespace LordeVio.Audio
         /// itself when it ends.
         /// </summary>
         void PlayEffect(ISampleProvider voice);
-
-        void StopEffect(ISampleProvider voice);
     }
 }
