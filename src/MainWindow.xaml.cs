@@ -21,6 +21,11 @@ namespace LordeVio
         private const int FuayeTab = 1;
         private const int ProjectionTab = 2;
 
+        // True while a tab the operator picked writes the foyer's tab flags, so the flags do not
+        // steer the tabs back on the way (clearing the foyer flag before the projection flag is
+        // set would send a click from the foyer to the projection tab to the stage playlist).
+        private bool _isApplyingPickedTab;
+
         public MainWindow()
         {
             InitializeComponent();
@@ -28,7 +33,7 @@ namespace LordeVio
             DataContext = vm;
             vm.Fuaye.PropertyChanged += (_, e) =>
             {
-                if (e.PropertyName is nameof(FuayeService.IsFuayeTabSelected) or nameof(FuayeService.IsProjectionTabSelected))
+                if (!_isApplyingPickedTab && e.PropertyName is nameof(FuayeService.IsFuayeTabSelected) or nameof(FuayeService.IsProjectionTabSelected))
                 {
                     SelectTabFromFlags(vm.Fuaye);
                 }
@@ -52,8 +57,16 @@ namespace LordeVio
         {
             // The selection changes of the lists inside the tabs bubble up here too.
             if (e.OriginalSource != MainTabs || DataContext is not MainViewModel vm) return;
-            vm.Fuaye.IsFuayeTabSelected = MainTabs.SelectedIndex == FuayeTab;
-            vm.Fuaye.IsProjectionTabSelected = MainTabs.SelectedIndex == ProjectionTab;
+            _isApplyingPickedTab = true;
+            try
+            {
+                vm.Fuaye.IsFuayeTabSelected = MainTabs.SelectedIndex == FuayeTab;
+                vm.Fuaye.IsProjectionTabSelected = MainTabs.SelectedIndex == ProjectionTab;
+            }
+            finally
+            {
+                _isApplyingPickedTab = false;
+            }
         }
 
         // ----- Keys -----
