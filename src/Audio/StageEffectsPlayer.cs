@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
@@ -40,6 +41,12 @@ namespace LordeVio.Audio
 
         private readonly IAudioEngine _audioEngine;
         private readonly Action<string, ToastType>? _showToast;
+
+        // A key let go sooner than this after its press was a tap, not a hold.
+        private static readonly TimeSpan HoldThreshold = TimeSpan.FromMilliseconds(400);
+
+        // When each held pad's key went down (Stopwatch timestamps).
+        private readonly Dictionary<int, long> _heldSince = new Dictionary<int, long>();
         private readonly Dictionary<int, (ISampleProvider Input, EffectVoiceSampleProvider Voice)> _active =
             new Dictionary<int, (ISampleProvider, EffectVoiceSampleProvider)>();
 
@@ -102,16 +109,24 @@ namespace LordeVio.Audio
                 return;
             }
             Play(padNumber, pad.Sound, holdToPlay);
+            if (holdToPlay) _heldSince[padNumber] = Stopwatch.GetTimestamp();
         }
 
         /// <summary>
         /// Key up on a held pad: its repeating sound stops and the tail sound plays when the pad
-        /// has one switched on. A tap's release does nothing, so the sound plays out.
+        /// has one switched on. A key let go within HoldThreshold was a tap: the sound stops
+        /// repeating and plays out. A click's release does nothing.
         /// </summary>
         public void ReleasePad(int padNumber)
         {
             var pad = FindPad(padNumber);
             if (pad == null || !_active.TryGetValue(padNumber, out var running) || !running.Voice.Loop) return;
+
+            if (_heldSince.Remove(padNumber, out long since) && Stopwatch.GetElapsedTime(since) < HoldThreshold)
+            {
+                running.Voice.Loop = false;
+                return;
+            }
 
             running.Voice.Stop();
             _active.Remove(padNumber);

@@ -1271,7 +1271,9 @@ namespace LordeVio.ViewModels
             ChannelViewModels.FirstOrDefault(c => c.Model.ChannelNumber == channelNumber)?.PlayPauseCommand.Execute(null);
         }
 
-        // A cue's own key starts it on the sequential channel; a pad key plays its effect.
+        // A cue's own key starts it on the sequential channel; a pad key plays its effect: a tap
+        // plays it (or stops it), a held key repeats it until the key comes up, then its tail
+        // plays (HandleWindowKeyUp, StageEffectsPlayer.ReleasePad).
         private void OnSpecificHotkeyTriggered(object? sender, SpecificHotkeyEventArgs e)
         {
             if (e.Cue != null)
@@ -1280,7 +1282,7 @@ namespace LordeVio.ViewModels
             }
             else if (e.EffectPadNumber > 0)
             {
-                StageEffects.TriggerPad(e.EffectPadNumber);
+                StageEffects.TriggerPad(e.EffectPadNumber, holdToPlay: true);
             }
         }
 

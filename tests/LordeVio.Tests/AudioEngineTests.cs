@@ -251,6 +251,27 @@ namespace LordeVio.Tests
         }
 
         [Fact]
+        public void APadKeyTappedPlaysOnAndOneHeldRepeatsUntilItsReleasePlaysTheTail()
+        {
+            var engine = new AudioEngine(4);
+            var effects = new StageEffectsPlayer(engine, (_, _) => { });
+            effects.AssignCustomEffectFile(9, Wav("rain", 0.3));
+            effects.AssignTailEffectFile(9, Wav("thunder", 1, 220));
+
+            effects.TriggerPad(9, holdToPlay: true);
+            effects.ReleasePad(9);
+            Assert.True(Rms(engine.StageOutput, 0.4) > 0.2);
+            Assert.Equal(0, Rms(engine.StageOutput, 0.3));
+
+            effects.TriggerPad(9, holdToPlay: true);
+            Assert.True(Rms(engine.StageOutput, 0.6) > 0.3);
+            System.Threading.Thread.Sleep(450);
+            effects.ReleasePad(9);
+            Assert.True(Rms(engine.StageOutput, 0.5) > 0.2);
+            effects.ResetPadToDefault(9);
+        }
+
+        [Fact]
         public void FilesThatCannotBeOpenedAreReportedAndChangeNothing()
         {
             string broken = Path.Combine(_dir, "broken.wav");
