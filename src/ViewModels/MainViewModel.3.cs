@@ -800,8 +800,8 @@ namespace LordeVio.ViewModels
 
         /// <summary>
         /// Makes a loaded project the show: its name, cues, projection list and foyer screen, and
-        /// its foyer playlist. What the channels held belongs to the old show, so they are
-        /// emptied first.
+        /// its foyer playlist. What the channels held and the undo steps belong to the old show,
+        /// so they are dropped.
         /// </summary>
         private void ApplyProjectData(ProjectData project)
         {
@@ -810,6 +810,7 @@ namespace LordeVio.ViewModels
 
             ProjectName = string.IsNullOrWhiteSpace(project.ProjectName) ? NewProjectName : project.ProjectName;
             _playlistManager.LoadCues(project.Cues);
+            PlaylistVM.ClearHistory();
             Projection.LoadFromProjectDtos(project.ProjectionItems ?? new List<ProjectionItemDto>(), project.FuayeProjection, project.BaseFolder);
             Fuaye.LoadFromProjectData(project);
             PlaylistVM.SelectedCue = _cueManager.NextCue;

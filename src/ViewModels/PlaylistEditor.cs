@@ -50,6 +50,16 @@ namespace LordeVio.ViewModels
         }
 
         /// <summary>
+        /// Forgets every step, when another show replaces the playlist: its steps would act on
+        /// the old show's cues (an undone delete would put one of them into the new show).
+        /// </summary>
+        public void ClearHistory()
+        {
+            _undoSteps.Clear();
+            _redoSteps.Clear();
+        }
+
+        /// <summary>
         /// Takes back the last edit; false when there is none.
         /// </summary>
         public bool Undo()

@@ -338,6 +338,14 @@ namespace LordeVio.ViewModels
         }
 
         /// <summary>
+        /// Drops the undo and redo steps when another show is loaded.
+        /// </summary>
+        public void ClearHistory()
+        {
+            _editor.ClearHistory();
+        }
+
+        /// <summary>
         /// Splits the cue at the given time in its file into two parts (undoable). When the cue
         /// is the one on the stage channel, its second part becomes the next cue, so GO carries
         /// on from the split. False, with a warning, when the split can't be made.
