@@ -289,6 +289,7 @@ namespace LordeVio.Tests
             Rms(engine.StageOutput, 0.1);
             Assert.Equal(0, Rms(engine.StageOutput, 0.2));
             Assert.False(pad.IsPlaying);
+            effects.ResetPadToDefault(3);
         }
 
         [Fact]
