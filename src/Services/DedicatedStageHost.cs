@@ -48,7 +48,7 @@ namespace LordeVio.Services
             _canvas.FuayeVideo.MediaFailed += OnMediaFailed;
         }
 
-        public double CurrentVideoPositionSeconds => _canvas.ActiveVideoPosition.TotalSeconds;
+        public double CurrentVideoPositionSeconds => _canvas.ActiveVideoSecondsOrPendingStart;
 
         public bool IsVideoCurrentlyPlaying => _isVideoPlaying;
 
@@ -204,7 +204,15 @@ namespace LordeVio.Services
 
         public void SetStageVideoLoop(bool loop) => _canvas.SetActiveVideoLoop(loop);
 
-        public void ShowFuayeSlide(string? mediaPath, bool muted, bool loopSingleVideo) => _canvas.ShowFuayeSlide(mediaPath, muted, loopSingleVideo);
+        /// <summary>
+        /// The foyer screen takes the stage alone: what the decks held under its layer stops, so no
+        /// sound, position report or end of it carries on behind the foyer picture.
+        /// </summary>
+        public void ShowFuayeSlide(string? mediaPath, bool muted, bool loopSingleVideo)
+        {
+            ClearStageVisual(0);
+            _canvas.ShowFuayeSlide(mediaPath, muted, loopSingleVideo);
+        }
 
         public void UpdateFuayeOverlay(bool showWelcomeText, string welcomeTitle, string welcomeSubtitle, bool showCountdown, string countdownText, string overlayPosition)
         {

@@ -149,6 +149,9 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
             if (p is Tuple<ProjectionMediaItem, string> t && Enum.TryParse(t.Item2, true, out ProjectionAudioMode mode))
             {
                 t.Item1.AudioMode = mode;
+                // The volume follows the mode as in the edit dialog, so a fresh item (volume 0) set
+                // to low or full is heard.
+                t.Item1.Volume = mode switch { ProjectionAudioMode.BackgroundLow when t.Item1.Volume < 0.02f || t.Item1.Volume > 0.8f => 0.25f, ProjectionAudioMode.FullVolume when t.Item1.Volume < 0.5f => 1f, _ => t.Item1.Volume };
                 OnProjectDataMutated?.Invoke();
             }
         });

@@ -238,6 +238,21 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
     public void OpenStageOutput()
     {
         OpenStageOutputInternal(silentToast: false);
+
+        // Closing emptied the stage host (HideStageWindows), so what still owns the stage goes
+        // back on it: the foyer screen, or the live picture as a cut where it is now.
+        if (!_isStageOutputOpen || !CanUseUiDispatcher) return;
+        if (_isFuayeCurrentlyShowingOnStage)
+        {
+            ShowCurrentFuayeSlideOnCanvases();
+            RefreshFuayeOverlayOnCanvases();
+        }
+        else if (_lastActiveStageRequest != null && File.Exists(_lastActiveStageRequest.FilePath))
+        {
+            double resumeAt = Math.Max(_lastActiveStageRequest.StartTimeSeconds, IsLiveVideoOnStage ? _liveVideoPositionSec : 0);
+            EnsureStageHost().PlayStageVisual(_lastActiveStageRequest with { StartTimeSeconds = resumeAt, TransitionType = "Cut", FadeSeconds = 0.0 }, _isLiveVideoPaused);
+            SyncMiniMonitorToCurrentState();
+        }
     }
 
     private void OpenStageOutputInternal(bool silentToast)
@@ -582,7 +597,7 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
                 else
                 {
                     // -1 is passed when no stage host position exists to snap to.
-                    _miniMonitorWindow.SnapVideoToLiveStagePosition(-1, true);
+                    _miniMonitorWindow.SnapVideoToLiveStagePosition(-1, !_isLiveVideoPaused);
                 }
             };
 
@@ -619,6 +634,14 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
             {
                 if (_isStageOutputOpen)
                 {
+                    return;
+                }
+
+                // The preview is the only output, so the end of a foyer video slide moves the
+                // rotation on, as the stage's FuayeVideoEnded does.
+                if (_isFuayeCurrentlyShowingOnStage)
+                {
+                    AdvanceToNextFuayeSlide();
                     return;
                 }
 
@@ -712,6 +735,12 @@ public sealed partial class ProjectionService : ObservableObject, IDisposable
                 }
 
                 UpdateLiveVideoTiming(_liveVideoPositionSec, _liveVideoDurationSec);
+            }
+            else if (_isShowingIdleMediaOnStage)
+            {
+                // An idle video put up under blackout was held paused; it runs again with the
+                // picture.
+                _stageHost?.ResumeStageVideo();
             }
         }
 

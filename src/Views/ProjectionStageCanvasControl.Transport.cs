@@ -13,6 +13,12 @@ namespace LordeVio.Views
 
         private bool HasActiveVideo => _activeRequest is not null && ActiveDeckVideo.Source is not null;
 
+        /// <summary>
+        /// The live video's position; while its deck is still opening (it reads 0 until MediaOpened
+        /// applies the start), the start the request asked for.
+        /// </summary>
+        public double ActiveVideoSecondsOrPendingStart => HasActiveVideo && !_activeVideoOpened ? _activeRequest!.StartTimeSeconds : ActiveVideoPosition.TotalSeconds;
+
         public void PauseActiveVideo()
         {
             if (!HasActiveVideo) return;
