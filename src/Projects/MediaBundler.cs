@@ -11,8 +11,8 @@ namespace LordeVio.Projects
     /// <summary>
     /// Gathers a show's media into one folder: the cue audio into sesler/, the visuals into
     /// gorseller/. With numbering on, the cue audio is named 01_, 02_ … in playlist order, so the
-    /// files sort as the show runs; visuals keep their names, since the projection's saved items
-    /// point at gorseller/(file name).
+    /// files sort as the show runs; visuals keep their names, a second of one name becomes
+    /// "name (2).ext", and the projection's saved items point at gorseller/(the copy's name).
     /// </summary>
     public class MediaBundler
     {
@@ -37,6 +37,15 @@ namespace LordeVio.Projects
             {
                 if (audio.TryGetValue(cue.FilePath, out var audioName)) cue.FilePath = AudioFolderName + "/" + audioName;
                 if (visuals.TryGetValue(cue.VisualMediaPath, out var visualName)) cue.VisualMediaPath = VisualFolderName + "/" + visualName;
+            }
+            // Two pictures of one name are copied as "name (2).ext": each entry points at its own copy.
+            foreach (var item in project.ProjectionItems)
+            {
+                if (visuals.TryGetValue(item.FilePath, out var visualName)) item.RelativePath = VisualFolderName + "/" + visualName;
+            }
+            foreach (var slide in project.FuayeProjection?.Slides ?? new List<FuayeProjectionSlideDto>())
+            {
+                if (visuals.TryGetValue(slide.FilePath, out var visualName)) slide.RelativePath = VisualFolderName + "/" + visualName;
             }
             string projectFile = Path.Combine(targetFolder, ProjectService.SanitizeFileName(project.ProjectName) + ProjectService.ProjectExtension);
             await _projectService.SaveProjectAsync(projectFile, project);
@@ -114,12 +123,17 @@ namespace LordeVio.Projects
             Directory.CreateDirectory(audioFolder);
             // Two digits at least, more when the show has 100 or more files, so names still sort.
             int width = Math.Max(2, audioSources.Count.ToString().Length);
-            var takenAudio = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            // A file an earlier run gathered here keeps its place and name (no second number), and
+            // its name is taken first, so no copy from elsewhere overwrites it.
+            var takenAudio = new HashSet<string>(audioSources.Where(s => IsIn(s, audioFolder)).Select(Path.GetFileName)!, StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < audioSources.Count; i++)
             {
                 string name = Path.GetFileName(audioSources[i]);
-                name = numberFiles ? (i + 1).ToString("D" + width) + "_" + name : UniqueName(name, takenAudio);
-                CopyIfOther(audioSources[i], Path.Combine(audioFolder, name));
+                if (!IsIn(audioSources[i], audioFolder))
+                {
+                    name = UniqueName(numberFiles ? (i + 1).ToString("D" + width) + "_" + name : name, takenAudio);
+                    CopyIfOther(audioSources[i], Path.Combine(audioFolder, name));
+                }
                 audioNames[audioSources[i]] = name;
             }
 
@@ -127,10 +141,10 @@ namespace LordeVio.Projects
             {
                 string visualFolder = Path.Combine(folder, VisualFolderName);
                 Directory.CreateDirectory(visualFolder);
-                var takenVisual = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                var takenVisual = new HashSet<string>(visualSources.Where(s => IsIn(s, visualFolder)).Select(Path.GetFileName)!, StringComparer.OrdinalIgnoreCase);
                 foreach (var source in visualSources)
                 {
-                    string name = UniqueName(Path.GetFileName(source), takenVisual);
+                    string name = IsIn(source, visualFolder) ? Path.GetFileName(source) : UniqueName(Path.GetFileName(source), takenVisual);
                     CopyIfOther(source, Path.Combine(visualFolder, name));
                     visualNames[source] = name;
                 }
@@ -149,6 +163,11 @@ namespace LordeVio.Projects
                 candidate = $"{Path.GetFileNameWithoutExtension(name)} ({n}){Path.GetExtension(name)}";
             }
             return candidate;
+        }
+
+        private static bool IsIn(string path, string folder)
+        {
+            return string.Equals(Path.GetFullPath(Path.GetDirectoryName(path)!), Path.TrimEndingDirectorySeparator(Path.GetFullPath(folder)), StringComparison.OrdinalIgnoreCase);
         }
 
         private static void CopyIfOther(string source, string target)

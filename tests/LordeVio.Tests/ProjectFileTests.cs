@@ -131,6 +131,20 @@ namespace LordeVio.Tests
         }
 
         [Fact]
+        public async Task GatheringTwiceWithNumberingKeepsOneCopyOfEachSource()
+        {
+            var cues = new[] { new CueItem { Title = "A", FilePath = Wav("a.wav") }, new CueItem { Title = "B", FilePath = Wav("b.wav") } };
+            string show = Path.Combine(_folder, "oyun");
+            var bundler = new MediaBundler();
+
+            await bundler.BundleMediaAsync(cues, show, numberFiles: true);
+            await bundler.BundleMediaAsync(cues, show, numberFiles: true);
+
+            Assert.Equal(new[] { "01_a.wav", "02_b.wav" }, Directory.GetFiles(Path.Combine(show, "sesler")).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal(Path.Combine(show, "sesler", "02_b.wav"), cues[1].FilePath);
+        }
+
+        [Fact]
         public async Task AddingFilesRefusesUnreadableAudioAndRelinkFindsMovedFiles()
         {
             var playlist = new PlaylistManager();

@@ -92,22 +92,30 @@ namespace LordeVio.Tests
         }
 
         [Fact]
-        public async Task CompiledShowFolderBringsTheProjectionPicturesAlong()
+        public async Task CompiledShowFolderBringsEachProjectionPictureAlongUnderItsOwnName()
         {
             string picture = File3("afis.png");
             var project = Show(picture);
+            // A second picture of the same name, from another folder, on the foyer screen.
+            string other = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "diger")).FullName, "afis.png");
+            File.WriteAllBytes(other, new byte[] { 9 });
+            project.FuayeProjection!.Slides[0].FilePath = other;
             string compiled = Path.Combine(_folder, "Hamlet");
             await new MediaBundler().CompileToFolderAsync(project, compiled, numberFiles: false,
-                project.ProjectionItems.Select(i => i.FilePath));
+                project.ProjectionItems.Select(i => i.FilePath).Append(other));
 
             string moved = Path.Combine(_folder, "tasindi");
             Directory.Move(compiled, moved);
             File.Delete(picture);
+            File.Delete(other);
             var loaded = await _service.LoadFolderProjectAsync(moved);
             var item = Assert.Single(loaded.ProjectionItems);
+            var slide = Assert.Single(loaded.FuayeProjection!.Slides);
 
             Assert.Equal(Path.Combine(moved, "gorseller", "afis.png"),
                 ProjectionService.ResolveVisualPath(item.FilePath, item.RelativePath, item.FileName, loaded.BaseFolder));
+            Assert.Equal(new byte[] { 9 }, File.ReadAllBytes(
+                ProjectionService.ResolveVisualPath(slide.FilePath, slide.RelativePath, slide.FileName, loaded.BaseFolder)));
         }
     }
 }
