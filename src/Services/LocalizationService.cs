@@ -2052,6 +2052,7 @@ namespace LordeVio.Services
                         .Replace(") ile durduruluyor...", ") stopping...", StringComparison.Ordinal)
                         .Replace("Plak Freni (Vinyl Brake) durdurma süresi", "Vinyl Brake stop duration set to", StringComparison.Ordinal)
                         .Replace("saniye olarak ayarlandı.", "seconds.", StringComparison.Ordinal)
+                        .Replace("olarak ayarlandı. Geri sayım başladı!", "set. Countdown started!", StringComparison.Ordinal)
                         .Replace("olarak ayarlandı", "set", StringComparison.Ordinal)
                         .Replace("Proje kaydedildi:", "Project saved:", StringComparison.Ordinal)
                         .Replace("Proje adı ", "Project renamed to ", StringComparison.Ordinal)
@@ -2091,7 +2092,6 @@ namespace LordeVio.Services
                         .Replace("Anonslar klasörüne yüklendi ve aktif edildi.", "loaded to Announcements folder and enabled.", StringComparison.Ordinal)
                         .Replace("İçin henüz bir ses dosyası seçilmemiş!", "has no audio file selected yet!", StringComparison.Ordinal)
                         .Replace("için henüz bir ses dosyası seçilmemiş!", "has no audio file selected yet!", StringComparison.Ordinal)
-                        .Replace("olarak ayarlandı. Geri sayım başladı!", "set. Countdown started!", StringComparison.Ordinal)
                         .Replace("Oyun saati ", "Show time ", StringComparison.Ordinal)
                         .Replace(" sn)", "s)", StringComparison.Ordinal)
                         .Replace(" sn ", "s ", StringComparison.Ordinal);

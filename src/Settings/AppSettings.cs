@@ -64,6 +64,10 @@ namespace LordeVio.Settings
         public string AuxOutputDeviceId { get; set; } = string.Empty;
         public string PreviewOutputDeviceId { get; set; } = string.Empty;
 
+        // The UI language chosen in the stage settings ("tr", "en", "ru"); blank means the
+        // system language is detected at start.
+        public string LanguageCode { get; set; } = string.Empty;
+
         // Effect pads: slight pitch and level variation on every trigger.
         public bool AntiRoboticEffectsEnabled { get; set; } = true;
 

@@ -82,6 +82,7 @@ namespace LordeVio.ViewModels
         private bool _isUpdateModalOpen;
         private bool _isGamesModalOpen;
         private bool _isClearConfirmModalOpen;
+        private bool _isSettingsModalOpen;
         private int _selectedTrackEditTab;
 
         private string _trackEditTitleText;
@@ -214,6 +215,21 @@ namespace LordeVio.ViewModels
                 : "🎯 ÇOKLU ÇAL: OFF (TEK ÇAL) — Yeni kanal başladığında önceki kanallar anında kapatılır.", ToastType.Info);
         });
 
+        /// <summary>
+        /// The "Slow Kapat" check beside the multi-play button: in single play the channel playing
+        /// before fades out instead of stopping at once. Saved at once.
+        /// </summary>
+        public bool IsSinglePlaySlowClose
+        {
+            get => _audioEngine.IsSinglePlaySlowClose;
+            set
+            {
+                _audioEngine.IsSinglePlaySlowClose = value;
+                _settingsManager.Current.IsSinglePlaySlowClose = value;
+                _settingsManager.Save();
+            }
+        }
+
         // ----- Mixer channels -----
 
         public bool CanAddChannel => _audioEngine.CanAddChannel;
@@ -310,6 +326,12 @@ namespace LordeVio.ViewModels
         {
             get => _isClearConfirmModalOpen;
             set => SetProperty(ref _isClearConfirmModalOpen, value);
+        }
+
+        public bool IsSettingsModalOpen
+        {
+            get => _isSettingsModalOpen;
+            set => SetProperty(ref _isSettingsModalOpen, value);
         }
 
         // ----- Games library (the server part fills it) -----
@@ -648,6 +670,8 @@ namespace LordeVio.ViewModels
         public ICommand CloseClearConfirmModalCommand { get; }
         public ICommand OpenGamesModalCommand { get; }
         public ICommand CloseGamesModalCommand { get; }
+        public ICommand OpenSettingsModalCommand { get; }
+        public ICommand CloseSettingsModalCommand { get; }
         public ICommand RefreshGamesLibraryCommand { get; }
         public ICommand ConnectToGamesServerCommand { get; }
         public ICommand DisconnectGamesServerCommand { get; }

@@ -83,6 +83,11 @@ namespace LordeVio.ViewModels
             // 3. Diğer temel servisleri başlat
             _dialogService = new DialogService();
             _settingsManager = new SettingsManager();
+            // A language chosen in the stage settings replaces the detected system language.
+            if (!string.IsNullOrWhiteSpace(_settingsManager.Current.LanguageCode))
+            {
+                LocalizationService.Instance.CurrentLanguageCode = _settingsManager.Current.LanguageCode;
+            }
             // The startup status text above states the same channel count as this constructor
             // argument, so keep the two in step.
             _audioEngine = new AudioEngine(4)
@@ -346,6 +351,11 @@ namespace LordeVio.ViewModels
             // Dil değişim bildirimini dinle
             LocalizationService.Instance.LanguageChanged += (_, _) =>
             {
+                // Only the stage settings' language choice switches the language after start, so
+                // it is kept for the next start here.
+                _settingsManager.Current.LanguageCode = LocalizationService.Instance.CurrentLanguageCode;
+                _settingsManager.Save();
+
                 OnPropertyChanged(nameof(StageLockButtonText));
                 OnPropertyChanged(nameof(MultiPlayButtonText));
                 OnPropertyChanged(nameof(AddChannelButtonText));
@@ -1161,6 +1171,8 @@ namespace LordeVio.ViewModels
             {
                 IsGamesModalOpen = false;
             });
+            OpenSettingsModalCommand = new RelayCommand(() => IsSettingsModalOpen = true);
+            CloseSettingsModalCommand = new RelayCommand(() => IsSettingsModalOpen = false);
             RefreshGamesLibraryCommand = new AsyncRelayCommand(RefreshGamesLibraryAsync);
             ConnectToGamesServerCommand = new AsyncRelayCommand(ConnectToGamesServerAsync);
             DisconnectGamesServerCommand = new AsyncRelayCommand(async () =>

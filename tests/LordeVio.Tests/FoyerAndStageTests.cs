@@ -140,6 +140,9 @@ namespace LordeVio.Tests
             foyer.ShowStartTimeText = DateTime.Now.AddHours(2).ToString("HH:mm");
             Assert.True(foyer.StartCountdown());
             Assert.Matches(@"^0(1:59:\d\d|2:00:00)$", foyer.CountdownRemainingClockText);
+            // Its toast reads whole in English, as the main window shows it.
+            Assert.Contains($"⏰ Show time {foyer.ShowStartTimeText} set. Countdown started!",
+                _toasts.Select(LocalizationService.TranslateRuntimeMessage));
         }
 
         [Fact]
