@@ -48,6 +48,15 @@ namespace LordeVio.Cues
         public Task<bool> GoAsync() => GoAsync(0);
 
         /// <summary>
+        /// The operator's pick (the cue selected in the stage playlist, or the one cued on the GO
+        /// deck) is what the next GO plays. A section header has nothing to play and changes nothing.
+        /// </summary>
+        public void CueUp(CueItem? cue)
+        {
+            if (cue != null && !cue.IsSectionHeader) NextCue = cue;
+        }
+
+        /// <summary>
         /// The first cue after the given one that GO can play; null when there is none or the
         /// cue is not in the list.
         /// </summary>

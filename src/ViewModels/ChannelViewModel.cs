@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using LordeVio.Cues;
 using LordeVio.Models;
 using LordeVio.Playback;
 
@@ -14,13 +15,16 @@ namespace LordeVio.ViewModels
     {
         private readonly Func<CueItem?> _selectedCueGetter;
         private readonly Action<string, ToastType> _showToast;
+        private readonly CueManager? _cueManager;
         private string _hotkeyBadge = string.Empty;
 
-        public ChannelViewModel(AudioChannelPlayer channel, Func<CueItem?> selectedCueGetter, Action<string, ToastType> showToast)
+        /// <param name="cueManager">Given for the GO deck: a cue cued on it becomes the one GO plays next.</param>
+        public ChannelViewModel(AudioChannelPlayer channel, Func<CueItem?> selectedCueGetter, Action<string, ToastType> showToast, CueManager? cueManager = null)
         {
             Channel = channel;
             _selectedCueGetter = selectedCueGetter;
             _showToast = showToast;
+            _cueManager = cueManager;
 
             PlayPauseCommand = new RelayCommand(PlayPause);
             CueSelectedCommand = new RelayCommand(() =>
@@ -32,6 +36,11 @@ namespace LordeVio.ViewModels
                     return;
                 }
                 LoadCue(cue, autoPlay: false);
+            });
+            ReleaseBridgeLoopCommand = new RelayCommand(() =>
+            {
+                Channel.IsLoopEngaged = false;
+                _showToast("Köprü döngüsünden çıkılıyor — Parça doğal finaline (Outro) ilerliyor!", ToastType.Info);
             });
         }
 
@@ -61,6 +70,12 @@ namespace LordeVio.ViewModels
         public ICommand CueSelectedCommand { get; }
 
         /// <summary>
+        /// "⏭ Döngüden Çık (Outro)": the cue leaves its bridge loop and plays on through its outro
+        /// to its end, where it follows as its settings say.
+        /// </summary>
+        public ICommand ReleaseBridgeLoopCommand { get; }
+
+        /// <summary>
         /// Puts a cue on this deck: playing at once, or cued to wait for play.
         /// </summary>
         public void LoadCue(CueItem cue, bool autoPlay)
@@ -73,6 +88,7 @@ namespace LordeVio.ViewModels
             else
             {
                 Channel.LoadTrack(cue, autoPlay: false);
+                _cueManager?.CueUp(cue);
                 _showToast($"ll {ChannelName} hazırlandı: {cue.Title}", ToastType.Info);
             }
         }

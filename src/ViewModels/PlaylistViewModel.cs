@@ -63,7 +63,7 @@ namespace LordeVio.ViewModels
 
             // A view of its own, so the search filter does not reach other lists bound to Items.
             CuesView = new ListCollectionView(Items) { Filter = MatchesSearch };
-            SequentialChannelVM = new ChannelViewModel(audioEngine.SequentialChannel, () => SelectedCue, showToast);
+            SequentialChannelVM = new ChannelViewModel(audioEngine.SequentialChannel, () => SelectedCue, showToast, cueManager);
 
             _cueManager.PropertyChanged += (_, e) =>
             {
@@ -188,12 +188,17 @@ namespace LordeVio.ViewModels
             }
         }
 
+        /// <summary>
+        /// The cue selected in the list; a playable one becomes the cue GO plays next.
+        /// </summary>
         public CueItem? SelectedCue
         {
             get => _selectedCue;
             set
             {
-                if (SetProperty(ref _selectedCue, value)) OnPropertyChanged(nameof(HasSelectedCue));
+                if (!SetProperty(ref _selectedCue, value)) return;
+                OnPropertyChanged(nameof(HasSelectedCue));
+                _cueManager.CueUp(value);
             }
         }
 

@@ -188,6 +188,75 @@ namespace LordeVio.Tests
         }
 
         [Fact]
+        public void GoPlaysTheSelectedCueAndGoesOnAfterIt()
+        {
+            var first = Cue("first", 3);
+            var third = Cue("third", 0.5);
+            var act = new CueItem { Title = "ACT 2", IsSectionHeader = true };
+            var fourth = Cue("fourth", 3);
+            var engine = new AudioEngine(4);
+            var cues = new CueManager(engine, new ObservableCollection<CueItem> { first, Cue("second", 3), third, act, fourth });
+            var master = Master(engine, cues);
+
+            // PlaylistViewModel.SelectedCue hands every pick to CueUp; an act divider is passed over.
+            cues.CueUp(third);
+            cues.CueUp(act);
+            master.GoCommand.Execute(null);
+
+            Assert.Same(third, engine.SequentialChannel.CurrentCue);
+            Assert.Same(fourth, cues.NextCue);
+            // The third cue is half a second long: the first would still sound after it.
+            Assert.True(Rms(engine, 0.4) > 0.2);
+            Rms(engine, 0.2);
+            Assert.Equal(0, Rms(engine, 0.2));
+        }
+
+        [Fact]
+        public void ACueCuedOnTheGoDeckIsTheOneGoStarts()
+        {
+            var last = Cue("last", 3);
+            var engine = new AudioEngine(4);
+            var cues = new CueManager(engine, new ObservableCollection<CueItem> { Cue("first", 3), Cue("second", 3), last });
+            var master = Master(engine, cues);
+            var goDeck = new ChannelViewModel(engine.SequentialChannel, () => last, Toast, cues);
+
+            goDeck.CueSelectedCommand.Execute(null);
+            Assert.Equal(ChannelPlaybackState.Cued, engine.SequentialChannel.Model.State);
+            master.GoCommand.Execute(null);
+
+            Assert.Same(last, engine.SequentialChannel.CurrentCue);
+            Assert.True(Rms(engine, 0.2) > 0.2);
+            Assert.Equal("▶ \"last\" started on Sequential Stage · Next: —", _toasts.Last());
+        }
+
+        [Fact]
+        public void ReleasingTheBridgeLoopRunsTheCueToItsEndAndItsAutoFollow()
+        {
+            var vamp = Cue("vamp", 1);
+            vamp.LoopStartSeconds = 0.2;
+            vamp.LoopEndSeconds = 0.4;
+            vamp.AutoFollow = true;
+            var after = Cue("after", 2);
+            var engine = new AudioEngine(4);
+            var cues = new CueManager(engine, new ObservableCollection<CueItem> { vamp, after });
+            var master = Master(engine, cues);
+            var goDeck = new ChannelViewModel(engine.SequentialChannel, () => null, Toast, cues);
+
+            master.GoCommand.Execute(null);
+            Rms(engine, 2.0);
+            Assert.Same(vamp, engine.SequentialChannel.CurrentCue);
+            Assert.True(goDeck.Channel.IsLoopEngaged);
+
+            goDeck.ReleaseBridgeLoopCommand.Execute(null);
+            Assert.False(goDeck.Channel.IsLoopEngaged);
+            Assert.Equal("Exiting bridge loop — Track flowing into Outro!", _toasts.Last());
+            // From inside the loop (0.2–0.4 s) the outro runs out within 0.8 s; the follow comes after it.
+            Rms(engine, 0.9);
+            Assert.Same(after, engine.SequentialChannel.CurrentCue);
+            Assert.True(Rms(engine, 0.2) > 0.2);
+        }
+
+        [Fact]
         public void MasterFadeLeavesTheMixerChannelsUnlessIncludedAndCanBrake()
         {
             var engine = new AudioEngine(4);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using LordeVio.Audio.SampleProviders;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
@@ -48,6 +49,20 @@ namespace LordeVio.Tests
 
             Assert.InRange(boosted, 0.3536 * 1.6, 0.3536 * 2.0);
             Assert.All(limited, s => Assert.InRange(s, -1f, 1f));
+        }
+
+        [Fact]
+        public void LimiterOutputRisesWithItsInputAcrossItsKnee()
+        {
+            // 0.5 × 6 dB peaks just under 1, across the knee at 0.92.
+            var input = new float[4410];
+            Tone(440).Read(input.AsSpan());
+            var output = new float[4410];
+            new TheaterDspSampleProvider(Tone(440)) { LufsGainDb = 6f }.Read(output.AsSpan());
+
+            var byInput = Enumerable.Range(0, input.Length).OrderBy(i => input[i]).Select(i => output[i]).ToArray();
+            for (int i = 1; i < byInput.Length; i++) Assert.True(byInput[i] >= byInput[i - 1], $"{byInput[i]} after {byInput[i - 1]}");
+            Assert.InRange(output.Max(), 0.95f, 1f);
         }
 
         [Fact]

@@ -453,8 +453,9 @@ public sealed class TheaterDspSampleProvider : ISampleProvider
             }
 
             // Soft limiting of peaks above 0.92
-            if (Math.Abs(inL) > 0.92f) inL = (float)Math.Tanh(inL);
-            if (Math.Abs(inR) > 0.92f) inR = (float)Math.Tanh(inR);
+            // The knee bends from 0.92 towards 1.0 without a step, so a louder peak never comes out quieter.
+            if (Math.Abs(inL) > 0.92f) inL = MathF.Sign(inL) * (0.92f + 0.08f * MathF.Tanh((Math.Abs(inL) - 0.92f) / 0.08f));
+            if (Math.Abs(inR) > 0.92f) inR = MathF.Sign(inR) * (0.92f + 0.08f * MathF.Tanh((Math.Abs(inR) - 0.92f) / 0.08f));
 
             buffer[ch1] = inL;
             if (_channels > 1)
