@@ -62,9 +62,8 @@ namespace LordeVio.Audio
                 bool trailing = frames / rate - end > MinSilenceSeconds;
                 return new SilenceBoundsResult(leading ? start : 0.0, trailing ? end : 0.0, leading, trailing);
             }
-            catch (Exception ex)
+            catch
             {
-                System.Diagnostics.Debug.WriteLine($"Silence analysis failed for {path}: {ex.Message}");
                 return default;
             }
         }
@@ -133,9 +132,8 @@ namespace LordeVio.Audio
                 gain = Math.Clamp(gain, -MaxGainDb, MaxGainDb);
                 return new NormalizeGainResult((float)Math.Round(gain, 1));
             }
-            catch (Exception ex)
+            catch
             {
-                System.Diagnostics.Debug.WriteLine($"Loudness analysis failed for {path}: {ex.Message}");
                 return default;
             }
         }

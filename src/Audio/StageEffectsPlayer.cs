@@ -380,10 +380,7 @@ namespace LordeVio.Audio
                     }
                 }
             }
-            catch (Exception ex)
-            {
-                System.Diagnostics.Debug.WriteLine($"Effect pads could not be read, defaults used: {ex.Message}");
-            }
+            catch { }
         }
 
         private void SaveState()
@@ -400,10 +397,7 @@ namespace LordeVio.Audio
                 }).ToList();
                 File.WriteAllText(Path.Combine(GetEffectsFolderPath(), StateFileName), JsonSerializer.Serialize(states));
             }
-            catch (Exception ex)
-            {
-                System.Diagnostics.Debug.WriteLine($"Effect pads could not be saved: {ex.Message}");
-            }
+            catch { }
         }
 
         private sealed class PadState

@@ -240,9 +240,6 @@ namespace LordeVio.Models
             }
         }
 
-        [JsonIgnore]
-        public bool HasFeatureBadges => FeatureBadges.Count > 0;
-
         public void RefreshFadeBadges()
         {
             OnPropertyChanged(nameof(FadeBadgeText));
@@ -251,7 +248,6 @@ namespace LordeVio.Models
         public void RefreshFeatureBadges()
         {
             OnPropertyChanged(nameof(FeatureBadges));
-            OnPropertyChanged(nameof(HasFeatureBadges));
         }
 
         /// <summary>

@@ -13,8 +13,6 @@ namespace LordeVio.Projects
     /// </summary>
     public class ProjectData
     {
-        public int FormatVersion { get; set; } = 1;
-
         public string ProjectName { get; set; } = string.Empty;
 
         public List<CueItem> Cues { get; set; } = new List<CueItem>();

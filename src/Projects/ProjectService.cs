@@ -101,10 +101,7 @@ namespace LordeVio.Projects
             {
                 File.WriteAllText(CustomServerUrlFilePath, (url ?? string.Empty).Trim());
             }
-            catch (Exception ex)
-            {
-                System.Diagnostics.Debug.WriteLine($"Server address could not be saved: {ex.Message}");
-            }
+            catch { }
         }
 
         /// <summary>
@@ -124,10 +121,7 @@ namespace LordeVio.Projects
                     if (File.Exists(target) && new FileInfo(target).Length == new FileInfo(filePath).Length) return;
                     File.Copy(filePath, target, true);
                 }
-                catch (Exception ex)
-                {
-                    System.Diagnostics.Debug.WriteLine($"Vault backup failed for {filePath}: {ex.Message}");
-                }
+                catch { }
             });
         }
 

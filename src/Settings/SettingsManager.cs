@@ -31,10 +31,7 @@ namespace LordeVio.Settings
                     return JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(SettingsFilePath), JsonOptions) ?? new AppSettings();
                 }
             }
-            catch (Exception ex)
-            {
-                System.Diagnostics.Debug.WriteLine($"Settings could not be read, defaults used: {ex.Message}");
-            }
+            catch { }
             return new AppSettings();
         }
 
@@ -44,10 +41,7 @@ namespace LordeVio.Settings
             {
                 File.WriteAllText(SettingsFilePath, JsonSerializer.Serialize(Current, JsonOptions));
             }
-            catch (Exception ex)
-            {
-                System.Diagnostics.Debug.WriteLine($"Settings could not be saved: {ex.Message}");
-            }
+            catch { }
         }
     }
 }

@@ -854,9 +854,8 @@ namespace LordeVio.ViewModels
                 _currentProjectFilePath = path;
                 ShowToast($"💾 Proje kaydedildi: {ProjectName}", ToastType.Success);
             }
-            catch (Exception ex)
+            catch
             {
-                Debug.WriteLine($"Project could not be saved to {path}: {ex.Message}");
                 ShowToast("Proje kaydedilemedi!", ToastType.Error);
             }
         }
@@ -901,9 +900,8 @@ namespace LordeVio.ViewModels
                     ? $"📁 Show folder ready: {target}"
                     : $"📁 Oyun klasörü hazır: {target}", ToastType.Success);
             }
-            catch (Exception ex)
+            catch
             {
-                Debug.WriteLine($"Compile to folder failed: {ex.Message}");
                 ShowToast("Klasöre derleme sırasında bir hata oluştu!", ToastType.Error);
             }
         }
@@ -932,9 +930,8 @@ namespace LordeVio.ViewModels
                     ? $"📦 Show package ready: {Path.GetFileName(path)}"
                     : $"📦 Oyun paketi hazır: {Path.GetFileName(path)}", ToastType.Success);
             }
-            catch (Exception ex)
+            catch
             {
-                Debug.WriteLine($"Package export failed: {ex.Message}");
                 ShowToast("ZIP paketi oluşturulurken hata oluştu!", ToastType.Error);
             }
         }
@@ -968,9 +965,8 @@ namespace LordeVio.ViewModels
                     ? $"🗂 Media of {repointed} tracks gathered into the project folder and saved."
                     : $"🗂 {repointed} parçanın medyası proje klasörüne toplandı ve kaydedildi.", ToastType.Success);
             }
-            catch (Exception ex)
+            catch
             {
-                Debug.WriteLine($"Bundling media failed: {ex.Message}");
                 ShowToast("Klasöre derleme sırasında bir hata oluştu!", ToastType.Error);
             }
         }
@@ -1026,10 +1022,7 @@ namespace LordeVio.ViewModels
                 session.SessionProjectFilePath = _currentProjectFilePath;
                 await _projectService.SaveProjectAsync(SessionFilePath, session);
             }
-            catch (Exception ex)
-            {
-                Debug.WriteLine($"Time machine session could not be saved: {ex.Message}");
-            }
+            catch { }
             finally
             {
                 _isSavingSession = false;
@@ -1072,10 +1065,7 @@ namespace LordeVio.ViewModels
                     }
                 }
             }
-            catch (Exception ex)
-            {
-                Debug.WriteLine($"Time machine session could not be restored: {ex.Message}");
-            }
+            catch { }
             finally
             {
                 _isLoadingProjectOrSession = false;
@@ -1085,10 +1075,7 @@ namespace LordeVio.ViewModels
             {
                 await SendTelemetrySignalAsync("startup");
             }
-            catch (Exception ex)
-            {
-                Debug.WriteLine($"Startup signal failed: {ex.Message}");
-            }
+            catch { }
         }
 
         // ----- Show timer -----

@@ -32,6 +32,39 @@ namespace LordeVio.Tests
             return path;
         }
 
+        /// <summary>
+        /// A mono 44.1 kHz WAV named name.wav: silenceSeconds of silence, then a sine of amplitude
+        /// 0.5 (RMS 0.354); a frequency of 0 writes silence throughout.
+        /// </summary>
+        internal static string WriteSineWav(string folder, string name, double toneSeconds, double frequency = 440, double silenceSeconds = 0)
+        {
+            string path = Path.Combine(folder, name + ".wav");
+            using var writer = new WaveFileWriter(path, WaveFormat.CreateIeeeFloatWaveFormat(44100, 1));
+            int silent = (int)(silenceSeconds * 44100);
+            var samples = new float[silent + (int)(toneSeconds * 44100)];
+            for (int i = silent; i < samples.Length; i++) samples[i] = (float)(0.5 * Math.Sin(2 * Math.PI * frequency * i / 44100));
+            writer.WriteSamples(samples, 0, samples.Length);
+            return path;
+        }
+
+        /// <summary>
+        /// Reads an engine mix as its output would, in 10 ms blocks (which is also what moves
+        /// fades and cue ends on), and returns the RMS of what it read.
+        /// </summary>
+        internal static double Rms(ISampleProvider mix, double seconds)
+        {
+            var block = new float[882];
+            double sum = 0;
+            int count = 0;
+            for (int i = 0; i < (int)Math.Round(seconds * 100); i++)
+            {
+                mix.Read(block.AsSpan());
+                foreach (float s in block) sum += s * s;
+                count += block.Length;
+            }
+            return Math.Sqrt(sum / count);
+        }
+
         [Fact]
         public void SilenceBoundsAndNormalizeGainOfSilenceToneSilence()
         {

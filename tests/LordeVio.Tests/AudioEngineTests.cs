@@ -9,8 +9,8 @@ using LordeVio.Audio;
 using LordeVio.Cues;
 using LordeVio.Models;
 using LordeVio.Playback;
-using NAudio.Wave;
 using Xunit;
+using static LordeVio.Tests.AudioAnalyzerTests;
 
 namespace LordeVio.Tests
 {
@@ -24,37 +24,14 @@ namespace LordeVio.Tests
 
         public void Dispose() => Directory.Delete(_dir, recursive: true);
 
-        // A mono 44.1 kHz WAV: silenceSeconds of silence, then a sine of the given length.
-        private string Wav(string name, double toneSeconds, double frequency = 440, double silenceSeconds = 0)
-        {
-            string path = Path.Combine(_dir, name + ".wav");
-            using var writer = new WaveFileWriter(path, WaveFormat.CreateIeeeFloatWaveFormat(44100, 1));
-            int silent = (int)(silenceSeconds * 44100);
-            var samples = new float[silent + (int)(toneSeconds * 44100)];
-            for (int i = silent; i < samples.Length; i++) samples[i] = (float)(0.5 * Math.Sin(2 * Math.PI * frequency * i / 44100));
-            writer.WriteSamples(samples, 0, samples.Length);
-            return path;
-        }
+        private string Wav(string name, double toneSeconds, double frequency = 440, double silenceSeconds = 0) =>
+            WriteSineWav(_dir, name, toneSeconds, frequency, silenceSeconds);
 
         private CueItem Cue(string name, double toneSeconds, double frequency = 440, double silenceSeconds = 0) =>
             new CueItem { Title = name, FilePath = Wav(name, toneSeconds, frequency, silenceSeconds) };
 
         // Without a stage visual to prepare, starting a cue completes at once.
         private static bool Done(Task<bool> start) => start.GetAwaiter().GetResult();
-
-        private static double Rms(ISampleProvider mix, double seconds)
-        {
-            var block = new float[882];
-            double sum = 0;
-            int count = 0;
-            for (int i = 0; i < (int)(seconds * 100); i++)
-            {
-                mix.Read(block.AsSpan());
-                foreach (float s in block) sum += s * s;
-                count += block.Length;
-            }
-            return Math.Sqrt(sum / count);
-        }
 
         [Fact]
         public void GoPlaysTheNextCueOnTheSequentialChannelAndMovesNextCue()

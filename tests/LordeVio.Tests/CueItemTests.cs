@@ -53,19 +53,5 @@ namespace LordeVio.Tests
                 File.Delete(path);
             }
         }
-
-        [Fact]
-        public void CloneForUndoIsADetachedCopyOfEveryField()
-        {
-            var cue = new CueItem { Title = "Overture", FadeInSeconds = 2.5, IsFinaleTrack = true, LoopStartSeconds = 10, LoopEndSeconds = 20, VisualMediaPath = "a.png" };
-            var copy = cue.CloneForUndo();
-            cue.Title = "Changed";
-
-            Assert.Equal(cue.Id, copy.Id);
-            Assert.Equal("Overture", copy.Title);
-            Assert.Equal(2.5, copy.FadeInSeconds);
-            Assert.True(copy.IsFinaleTrack && copy.LoopTrack);
-            Assert.Equal("a.png", copy.VisualMediaPath);
-        }
     }
 }

@@ -11,7 +11,6 @@ using LordeVio.Playlist;
 using LordeVio.Projects;
 using LordeVio.Services;
 using LordeVio.Settings;
-using NAudio.Wave;
 using Xunit;
 
 namespace LordeVio.Tests
@@ -36,34 +35,13 @@ namespace LordeVio.Tests
 
         public void Dispose() => Directory.Delete(_dir, recursive: true);
 
-        // A mono 44.1 kHz WAV: a 440 Hz sine of amplitude 0.5, or silence.
-        private string Wav(string name, double seconds, bool silent = false)
-        {
-            string path = Path.Combine(_dir, name + ".wav");
-            using var writer = new WaveFileWriter(path, WaveFormat.CreateIeeeFloatWaveFormat(44100, 1));
-            var samples = new float[(int)(seconds * 44100)];
-            for (int i = 0; !silent && i < samples.Length; i++) samples[i] = (float)(0.5 * Math.Sin(2 * Math.PI * 440 * i / 44100));
-            writer.WriteSamples(samples, 0, samples.Length);
-            return path;
-        }
+        private string Wav(string name, double seconds, bool silent = false) => AudioAnalyzerTests.WriteSineWav(_dir, name, seconds, silent ? 0 : 440);
 
         private FuayeService Foyer(Action? onShowtime = null) =>
             new FuayeService(new SettingsManager(), _engine, null!, (msg, _) => _toasts.Enqueue(msg), onShowtime ?? (() => { }));
 
         // A sine of amplitude 0.5 has an RMS of 0.354; at the default foyer level (40%) 0.141.
-        private double Rms(double seconds)
-        {
-            var block = new float[882];
-            double sum = 0;
-            int count = 0;
-            for (int i = 0; i < (int)Math.Round(seconds * 100); i++)
-            {
-                _engine.StageOutput.Read(block.AsSpan());
-                foreach (float s in block) sum += s * s;
-                count += block.Length;
-            }
-            return Math.Sqrt(sum / count);
-        }
+        private double Rms(double seconds) => AudioAnalyzerTests.Rms(_engine.StageOutput, seconds);
 
         private static void WaitFor(Func<bool> condition)
         {

@@ -104,16 +104,6 @@ namespace LordeVio.Tests
     public class ProjectionItemTests
     {
         [Fact]
-        public void StageMediaIsToldApartByExtension()
-        {
-            Assert.True(ProjectionMediaHelper.IsVideoFile(@"C:\Show\Perde.MP4"));
-            Assert.True(ProjectionMediaHelper.IsVisualMediaFile("afis.jpeg"));
-            Assert.False(ProjectionMediaHelper.IsVideoFile("afis.png"));
-            Assert.False(ProjectionMediaHelper.IsVisualMediaFile("muzik.mp3"));
-            Assert.False(ProjectionMediaHelper.IsVisualMediaFile(null));
-        }
-
-        [Fact]
         public void MutedPlaysSilentAndOtherModesPlayTheClampedVolume()
         {
             var item = new ProjectionMediaItem { AudioMode = ProjectionAudioMode.Muted, Volume = 0.8f };

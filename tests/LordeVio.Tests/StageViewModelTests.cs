@@ -10,7 +10,6 @@ using LordeVio.Playback;
 using LordeVio.Playlist;
 using LordeVio.Services;
 using LordeVio.ViewModels;
-using NAudio.Wave;
 using Xunit;
 
 namespace LordeVio.Tests
@@ -29,31 +28,9 @@ namespace LordeVio.Tests
 
         private void Toast(string message, ToastType type) => _toasts.Add(LocalizationService.TranslateRuntimeMessage(message));
 
-        private CueItem Cue(string name, double seconds)
-        {
-            string path = Path.Combine(_dir, name + ".wav");
-            using (var writer = new WaveFileWriter(path, WaveFormat.CreateIeeeFloatWaveFormat(44100, 1)))
-            {
-                var samples = new float[(int)(seconds * 44100)];
-                for (int i = 0; i < samples.Length; i++) samples[i] = (float)(0.5 * Math.Sin(2 * Math.PI * 440 * i / 44100));
-                writer.WriteSamples(samples, 0, samples.Length);
-            }
-            return new CueItem { Title = name, FilePath = path };
-        }
+        private CueItem Cue(string name, double seconds) => new CueItem { Title = name, FilePath = AudioAnalyzerTests.WriteSineWav(_dir, name, seconds) };
 
-        private static double Rms(AudioEngine engine, double seconds)
-        {
-            var block = new float[882];
-            double sum = 0;
-            int count = 0;
-            for (int i = 0; i < (int)(seconds * 100); i++)
-            {
-                engine.StageOutput.Read(block.AsSpan());
-                foreach (float s in block) sum += s * s;
-                count += block.Length;
-            }
-            return Math.Sqrt(sum / count);
-        }
+        private static double Rms(AudioEngine engine, double seconds) => AudioAnalyzerTests.Rms(engine.StageOutput, seconds);
 
         // Without a stage visual to prepare, a start completes at once.
         private static void Play(AudioChannelPlayer channel, CueItem cue) => channel.PlayCueAsync(cue).GetAwaiter().GetResult();
