@@ -40,7 +40,7 @@ namespace LordeVio
             };
         }
 
-        // ----- Tabs -----
+        // === TABS ===
 
         // The finale opens the foyer, showtime the stage playlist, the projection asks for its own
         // tab: the tabs follow FuayeService's flags. With neither flag set, a foyer or projection
@@ -69,7 +69,7 @@ namespace LordeVio
             }
         }
 
-        // ----- Keys -----
+        // === KEYS ===
 
         /// <summary>
         /// Every key pressed in the window goes to the live hotkeys first (so SPACE is GO even
@@ -111,7 +111,7 @@ namespace LordeVio
             if (DataContext is MainViewModel vm) vm.HandleWindowKeyUp(e.Key == Key.System ? e.SystemKey : e.Key);
         }
 
-        // ----- Effect pads -----
+        // === EFFECT PADS ===
 
         // A click plays the pad, or stops it while it sounds, as its key does.
         private void EffectPad_Click(object sender, RoutedEventArgs e)
@@ -122,7 +122,7 @@ namespace LordeVio
             }
         }
 
-        // ----- Closing -----
+        // === CLOSING ===
 
         // The live stage lock keeps the window open (Alt+F4 or ✕ during a show).
         private void Window_Closing(object sender, CancelEventArgs e)

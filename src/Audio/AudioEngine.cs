@@ -57,19 +57,10 @@ namespace LordeVio.Audio
         public event EventHandler<string>? ErrorOccurred;
         public event EventHandler<CueItem>? AutoFollowTriggered;
 
-        /// <summary>
-        /// The stage bus mix: what the stage output device plays.
-        /// </summary>
         public ISampleProvider StageOutput => _stageMixer;
 
-        /// <summary>
-        /// The aux bus mix ("3rd output").
-        /// </summary>
         public ISampleProvider AuxOutput => _auxMixer;
 
-        /// <summary>
-        /// The headphone preview mix.
-        /// </summary>
         public ISampleProvider PreviewOutput => _previewMixer;
 
         public AudioChannelPlayer SequentialChannel { get; }

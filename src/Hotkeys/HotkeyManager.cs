@@ -125,7 +125,7 @@ namespace LordeVio.Hotkeys
             }
         }
 
-        // ----- Gestures as text -----
+        // === GESTURES AS TEXT ===
 
         /// <summary>
         /// The canonical text of a gesture, modifiers first in the order Ctrl, Alt, Shift, Win:
@@ -212,7 +212,7 @@ namespace LordeVio.Hotkeys
             Key.LeftCtrl or Key.RightCtrl or Key.LeftAlt or Key.RightAlt or
             Key.LeftShift or Key.RightShift or Key.LWin or Key.RWin;
 
-        // ----- Live key presses -----
+        // === LIVE KEY PRESSES ===
 
         /// <summary>
         /// A key press from the window (or from the background hook). The first owner of the exact
@@ -283,7 +283,7 @@ namespace LordeVio.Hotkeys
         public string GetShortcutBadge(TheaterCommand command)
             => _bindings.FirstOrDefault(b => b.Command == command)?.DisplayString ?? string.Empty;
 
-        // ----- Editing bindings -----
+        // === EDITING BINDINGS ===
 
         /// <summary>
         /// The current owner of a gesture other than ownerTargetId, or null when it is free.
@@ -375,7 +375,7 @@ namespace LordeVio.Hotkeys
             BindingsChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        // ----- Settings.json and profiles -----
+        // === SETTINGS.JSON AND PROFILES ===
 
         /// <summary>
         /// Applies the saved maps (command name → gesture, channel or pad number → gesture) over
@@ -470,7 +470,7 @@ namespace LordeVio.Hotkeys
             public Dictionary<string, string>? EffectShortcuts { get; set; }
         }
 
-        // ----- Lookups -----
+        // === LOOKUPS ===
 
         private static string CommandTargetId(TheaterCommand command) => $"Command:{command}";
 

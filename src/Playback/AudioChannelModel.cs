@@ -49,9 +49,6 @@ namespace LordeVio.Playback
             set => SetProperty(ref _title, value ?? string.Empty);
         }
 
-        /// <summary>
-        /// The play position in the file.
-        /// </summary>
         public TimeSpan Position
         {
             get => _position;

@@ -120,7 +120,7 @@ namespace LordeVio.ViewModels
         // The time machine's copy of the show, kept in the app-data folder.
         private static string SessionFilePath => Path.Combine(ProjectService.GetAppDataFolder(), "LastSession" + ProjectService.ProjectExtension);
 
-        // ----- Services and sub view models -----
+        // === SERVICES AND SUB VIEW MODELS ===
 
         public ObservableCollection<AudioOutputDeviceItem> AudioOutputDevices { get; }
         public ObservableCollection<ChannelViewModel> ChannelViewModels { get; }
@@ -136,7 +136,7 @@ namespace LordeVio.ViewModels
         public StudioAndLibraryViewModel StudioLibraryVM { get; }
         public MasterControlViewModel MasterControlVM { get; }
 
-        // ----- Show state -----
+        // === SHOW STATE ===
 
         /// <summary>
         /// The show's name. The playlist files its vault copies under it, so the two change
@@ -214,7 +214,7 @@ namespace LordeVio.ViewModels
                 : "🎯 ÇOKLU ÇAL: OFF (TEK ÇAL) — Yeni kanal başladığında önceki kanallar anında kapatılır.", ToastType.Info);
         });
 
-        // ----- Mixer channels -----
+        // === MIXER CHANNELS ===
 
         public bool CanAddChannel => _audioEngine.CanAddChannel;
 
@@ -228,7 +228,7 @@ namespace LordeVio.ViewModels
 
         public int MixerGridRows => Math.Max(1, (int)Math.Ceiling(_audioEngine.Channels.Count / (double)MixerGridColumns));
 
-        // ----- Sound cards (positions in AudioOutputDevices' Index, -1 = system default) -----
+        // === SOUND CARDS (positions in AudioOutputDevices' Index, -1 = system default) ===
 
         /// <summary>
         /// The card the stage channels play through. Choosing one routes the stage bus at once
@@ -262,7 +262,7 @@ namespace LordeVio.ViewModels
             }
         }
 
-        // ----- Modals -----
+        // === MODALS ===
 
         public bool IsRenameModalOpen
         {
@@ -312,7 +312,7 @@ namespace LordeVio.ViewModels
             set => SetProperty(ref _isClearConfirmModalOpen, value);
         }
 
-        // ----- Games library (the server part fills it) -----
+        // === GAMES LIBRARY (the server part fills it) ===
 
         public string CustomServerUrlText
         {
@@ -332,7 +332,7 @@ namespace LordeVio.ViewModels
             set => SetProperty(ref _serverConnectionStatusText, value);
         }
 
-        // ----- Track editor -----
+        // === TRACK EDITOR ===
 
         /// <summary>
         /// 0 = general and timing, 1 = audio and acoustics, 2 = projection.
@@ -593,7 +593,7 @@ namespace LordeVio.ViewModels
             set => SetProperty(ref _trackEditVisualVolume, value);
         }
 
-        // ----- Commands (created in the constructor) -----
+        // === COMMANDS (created in the constructor) ===
 
         public ICommand NewProjectCommand { get; }
         public ICommand OpenProjectCommand { get; }
@@ -667,7 +667,7 @@ namespace LordeVio.ViewModels
         public ICommand StartAutoUpdateCommand { get; }
         public ICommand OpenDownloadWebPageCommand { get; }
 
-        // ----- Toasts -----
+        // === TOASTS ===
 
         public void ShowToast(string message, ToastType type)
         {
@@ -698,7 +698,7 @@ namespace LordeVio.ViewModels
             expiry.Start();
         }
 
-        // ----- Project files -----
+        // === PROJECT FILES ===
 
         /// <summary>
         /// Restarts the time machine's 800 ms wait, so a burst of changes is saved once, after the
@@ -860,9 +860,6 @@ namespace LordeVio.ViewModels
             }
         }
 
-        /// <summary>
-        /// Whether the show has any media to bundle: a track in the playlist or foyer music.
-        /// </summary>
         private bool HasMediaToBundle()
         {
             return _playlistManager.Items.Concat(Fuaye.Items).Any(c => !c.IsSectionHeader);
@@ -1002,7 +999,7 @@ namespace LordeVio.ViewModels
             }
         }
 
-        // ----- Time machine -----
+        // === TIME MACHINE ===
 
         /// <summary>
         /// Saves the show as it stands (playlist, foyer, projection, the next cue and the show
@@ -1078,7 +1075,7 @@ namespace LordeVio.ViewModels
             catch { }
         }
 
-        // ----- Show timer -----
+        // === SHOW TIMER ===
 
         private void EnsureShowTimerStarted()
         {
@@ -1098,7 +1095,7 @@ namespace LordeVio.ViewModels
             ShowTimerText = "00:00:00";
         }
 
-        // ----- Transport (MasterControlViewModel's callbacks) -----
+        // === TRANSPORT (MasterControlViewModel's callbacks) ===
 
         // The first GO of the show starts the show timer.
         private void OnFirstGoTriggered()
@@ -1178,7 +1175,7 @@ namespace LordeVio.ViewModels
             if (MasterControlVM != null) MasterControlVM.MasterFadeOutSeconds = fadeOut;
         }
 
-        // ----- Live hotkeys -----
+        // === LIVE HOTKEYS ===
 
         /// <summary>
         /// A key pressed in the main window: the stage command, channel, pad or cue that owns the
@@ -1291,7 +1288,7 @@ namespace LordeVio.ViewModels
             PlaylistVM.RefreshShortcutBadges();
         }
 
-        // ----- Channels and sound cards -----
+        // === CHANNELS AND SOUND CARDS ===
 
         private void OnAddChannel()
         {
@@ -1404,7 +1401,7 @@ namespace LordeVio.ViewModels
             return index;
         }
 
-        // ----- Track editor helpers -----
+        // === TRACK EDITOR HELPERS ===
 
         /// <summary>
         /// A loaded cue plays its trims, fades, loop points and sound settings from the cue

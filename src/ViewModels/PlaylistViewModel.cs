@@ -199,9 +199,6 @@ namespace LordeVio.ViewModels
 
         public bool HasSelectedCue => _selectedCue != null;
 
-        /// <summary>
-        /// The cue the next GO plays.
-        /// </summary>
         public CueItem? NextCue => _cueManager.NextCue;
 
         /// <summary>
