@@ -121,7 +121,7 @@ namespace LordeVio.ViewModels
         // The time machine's copy of the show, kept in the app-data folder.
         private static string SessionFilePath => Path.Combine(ProjectService.GetAppDataFolder(), "LastSession" + ProjectService.ProjectExtension);
 
-        // ----- Services and sub view models -----
+        // === SERVICES AND SUB VIEW MODELS ===
 
         public ObservableCollection<AudioOutputDeviceItem> AudioOutputDevices { get; }
         public ObservableCollection<ChannelViewModel> ChannelViewModels { get; }
@@ -137,7 +137,7 @@ namespace LordeVio.ViewModels
         public StudioAndLibraryViewModel StudioLibraryVM { get; }
         public MasterControlViewModel MasterControlVM { get; }
 
-        // ----- Show state -----
+        // === SHOW STATE ===
 
         /// <summary>
         /// The show's name. The playlist files its vault copies under it, so the two change
@@ -230,7 +230,7 @@ namespace LordeVio.ViewModels
             }
         }
 
-        // ----- Mixer channels -----
+        // === MIXER CHANNELS ===
 
         public bool CanAddChannel => _audioEngine.CanAddChannel;
 
@@ -244,7 +244,7 @@ namespace LordeVio.ViewModels
 
         public int MixerGridRows => Math.Max(1, (int)Math.Ceiling(_audioEngine.Channels.Count / (double)MixerGridColumns));
 
-        // ----- Sound cards (positions in AudioOutputDevices' Index, -1 = system default) -----
+        // === SOUND CARDS (positions in AudioOutputDevices' Index, -1 = system default) ===
 
         /// <summary>
         /// The card the stage channels play through. Choosing one routes the stage bus at once
@@ -278,7 +278,7 @@ namespace LordeVio.ViewModels
             }
         }
 
-        // ----- Modals -----
+        // === MODALS ===
 
         public bool IsRenameModalOpen
         {
@@ -334,7 +334,7 @@ namespace LordeVio.ViewModels
             set => SetProperty(ref _isSettingsModalOpen, value);
         }
 
-        // ----- Games library (the server part fills it) -----
+        // === GAMES LIBRARY (the server part fills it) ===
 
         public string CustomServerUrlText
         {
@@ -354,7 +354,7 @@ namespace LordeVio.ViewModels
             set => SetProperty(ref _serverConnectionStatusText, value);
         }
 
-        // ----- Track editor -----
+        // === TRACK EDITOR ===
 
         /// <summary>
         /// 0 = general and timing, 1 = audio and acoustics, 2 = projection.
@@ -615,7 +615,7 @@ namespace LordeVio.ViewModels
             set => SetProperty(ref _trackEditVisualVolume, value);
         }
 
-        // ----- Commands (created in the constructor) -----
+        // === COMMANDS (created in the constructor) ===
 
         public ICommand NewProjectCommand { get; }
         public ICommand OpenProjectCommand { get; }
@@ -691,7 +691,7 @@ namespace LordeVio.ViewModels
         public ICommand StartAutoUpdateCommand { get; }
         public ICommand OpenDownloadWebPageCommand { get; }
 
-        // ----- Toasts -----
+        // === TOASTS ===
 
         public void ShowToast(string message, ToastType type)
         {
@@ -722,7 +722,7 @@ namespace LordeVio.ViewModels
             expiry.Start();
         }
 
-        // ----- Project files -----
+        // === PROJECT FILES ===
 
         /// <summary>
         /// Restarts the time machine's 800 ms wait, so a burst of changes is saved once, after the
@@ -878,16 +878,12 @@ namespace LordeVio.ViewModels
                 _currentProjectFilePath = path;
                 ShowToast($"💾 Proje kaydedildi: {ProjectName}", ToastType.Success);
             }
-            catch (Exception ex)
+            catch
             {
-                Debug.WriteLine($"Project could not be saved to {path}: {ex.Message}");
                 ShowToast("Proje kaydedilemedi!", ToastType.Error);
             }
         }
 
-        /// <summary>
-        /// Whether the show has any media to bundle: a track in the playlist or foyer music.
-        /// </summary>
         private bool HasMediaToBundle()
         {
             return _playlistManager.Items.Concat(Fuaye.Items).Any(c => !c.IsSectionHeader);
@@ -925,9 +921,8 @@ namespace LordeVio.ViewModels
                     ? $"📁 Show folder ready: {target}"
                     : $"📁 Oyun klasörü hazır: {target}", ToastType.Success);
             }
-            catch (Exception ex)
+            catch
             {
-                Debug.WriteLine($"Compile to folder failed: {ex.Message}");
                 ShowToast("Klasöre derleme sırasında bir hata oluştu!", ToastType.Error);
             }
         }
@@ -956,9 +951,8 @@ namespace LordeVio.ViewModels
                     ? $"📦 Show package ready: {Path.GetFileName(path)}"
                     : $"📦 Oyun paketi hazır: {Path.GetFileName(path)}", ToastType.Success);
             }
-            catch (Exception ex)
+            catch
             {
-                Debug.WriteLine($"Package export failed: {ex.Message}");
                 ShowToast("ZIP paketi oluşturulurken hata oluştu!", ToastType.Error);
             }
         }
@@ -992,9 +986,8 @@ namespace LordeVio.ViewModels
                     ? $"🗂 Media of {repointed} tracks gathered into the project folder and saved."
                     : $"🗂 {repointed} parçanın medyası proje klasörüne toplandı ve kaydedildi.", ToastType.Success);
             }
-            catch (Exception ex)
+            catch
             {
-                Debug.WriteLine($"Bundling media failed: {ex.Message}");
                 ShowToast("Klasöre derleme sırasında bir hata oluştu!", ToastType.Error);
             }
         }
@@ -1030,7 +1023,7 @@ namespace LordeVio.ViewModels
             }
         }
 
-        // ----- Time machine -----
+        // === TIME MACHINE ===
 
         /// <summary>
         /// Saves the show as it stands (playlist, foyer, projection, the next cue and the show
@@ -1050,10 +1043,7 @@ namespace LordeVio.ViewModels
                 session.SessionProjectFilePath = _currentProjectFilePath;
                 await _projectService.SaveProjectAsync(SessionFilePath, session);
             }
-            catch (Exception ex)
-            {
-                Debug.WriteLine($"Time machine session could not be saved: {ex.Message}");
-            }
+            catch { }
             finally
             {
                 _isSavingSession = false;
@@ -1096,10 +1086,7 @@ namespace LordeVio.ViewModels
                     }
                 }
             }
-            catch (Exception ex)
-            {
-                Debug.WriteLine($"Time machine session could not be restored: {ex.Message}");
-            }
+            catch { }
             finally
             {
                 _isLoadingProjectOrSession = false;
@@ -1109,13 +1096,10 @@ namespace LordeVio.ViewModels
             {
                 await SendTelemetrySignalAsync("startup");
             }
-            catch (Exception ex)
-            {
-                Debug.WriteLine($"Startup signal failed: {ex.Message}");
-            }
+            catch { }
         }
 
-        // ----- Show timer -----
+        // === SHOW TIMER ===
 
         private void EnsureShowTimerStarted()
         {
@@ -1135,7 +1119,7 @@ namespace LordeVio.ViewModels
             ShowTimerText = "00:00:00";
         }
 
-        // ----- Transport (MasterControlViewModel's callbacks) -----
+        // === TRANSPORT (MasterControlViewModel's callbacks) ===
 
         // The first GO of the show starts the show timer.
         private void OnFirstGoTriggered()
@@ -1215,7 +1199,7 @@ namespace LordeVio.ViewModels
             if (MasterControlVM != null) MasterControlVM.MasterFadeOutSeconds = fadeOut;
         }
 
-        // ----- Live hotkeys -----
+        // === LIVE HOTKEYS ===
 
         /// <summary>
         /// A key pressed in the main window: the stage command, channel, pad or cue that owns the
@@ -1328,7 +1312,7 @@ namespace LordeVio.ViewModels
             PlaylistVM.RefreshShortcutBadges();
         }
 
-        // ----- Channels and sound cards -----
+        // === CHANNELS AND SOUND CARDS ===
 
         private void OnAddChannel()
         {
@@ -1441,7 +1425,7 @@ namespace LordeVio.ViewModels
             return index;
         }
 
-        // ----- Track editor helpers -----
+        // === TRACK EDITOR HELPERS ===
 
         /// <summary>
         /// A loaded cue plays its trims, fades, loop points and sound settings from the cue
