@@ -736,6 +736,9 @@ namespace LordeVio.Services
                 return;
             }
 
+            // Marked before the inspection is awaited, so a decode failure arriving meanwhile
+            // does not start a second conversion of the same file.
+            item.IsOptimizing = true;
             var report = await Task.Run(() => StageVideoOptimizerService.InspectVideoCompatibility(item.FilePath));
             if (_disposed) return;
 
@@ -744,7 +747,6 @@ namespace LordeVio.Services
             int maxSize = downscaleTo2K ? 1440 : 0;
             string targetMode = downscaleTo2K ? "akıcı 2K H.264" : "orijinal çözünürlüklü sahne H.264";
 
-            item.IsOptimizing = true;
             // A small non-zero value shows the conversion has started before the first progress
             // report arrives.
             item.OptimizeProgressPercent = 5;

@@ -291,9 +291,10 @@ public sealed partial class ProjectionService
                 if (_activeStageItem is not null)
                 {
                     // Live mute changes are written back to the active item and saved. A volume
-                    // below 0.5 maps to BackgroundLow, so 0.3 gives BackgroundLow at 0.3.
+                    // below 0.5 maps to BackgroundLow, so 0.3 gives BackgroundLow at 0.3. A mute
+                    // keeps the item's own volume, which an unmute or a reload brings back.
                     _activeStageItem.AudioMode = value ? ProjectionAudioMode.Muted : (liveVol < 0.5f ? ProjectionAudioMode.BackgroundLow : ProjectionAudioMode.FullVolume);
-                    _activeStageItem.Volume = liveVol;
+                    if (!value) _activeStageItem.Volume = liveVol;
                     OnProjectDataMutated?.Invoke();
                 }
             }

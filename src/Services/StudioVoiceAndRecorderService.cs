@@ -404,16 +404,19 @@ namespace LordeVio.Services
 
         /// <summary>
         /// The caller must hold _recLock. The handlers are removed before Dispose so that no
-        /// DataAvailable or RecordingStopped reaches this instance afterwards.
+        /// DataAvailable or RecordingStopped reaches this instance afterwards. Dispose joins the
+        /// capture thread, which may be waiting for _recLock in OnCaptureDataAvailable, so it runs
+        /// off the lock on the thread pool.
         /// </summary>
         private void CleanupCaptureUnsafe()
         {
             _isRecording = false;
             if (_capture != null)
             {
-                _capture.DataAvailable -= OnCaptureDataAvailable;
-                _capture.RecordingStopped -= OnCaptureStopped;
-                try { _capture.Dispose(); } catch { }
+                var capture = _capture;
+                capture.DataAvailable -= OnCaptureDataAvailable;
+                capture.RecordingStopped -= OnCaptureStopped;
+                Task.Run(() => { try { capture.Dispose(); } catch { } });
                 _capture = null;
             }
 

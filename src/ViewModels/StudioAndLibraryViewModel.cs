@@ -43,6 +43,10 @@ namespace LordeVio.ViewModels
         /// also skips its live adapter check while it is set.
         /// </summary>
         private bool? _internetAvailabilityOverride;
+        /// <summary>
+        /// Kept so that Dispose can remove it from the LocalizationService singleton.
+        /// </summary>
+        private readonly EventHandler _languageChangedHandler;
 
         // Yansıtılan yerel cihaz kimliği
         public string DeviceIdText => TelemetryService.GetOrCreateDeviceId();
@@ -467,7 +471,7 @@ namespace LordeVio.ViewModels
             };
 
             // Dil değiştiğinde seçenekleri ve metinleri yenile
-            LocalizationService.Instance.LanguageChanged += (_, _) =>
+            _languageChangedHandler = (_, _) =>
             {
                 // This rebuilds the localized slot labels, emotion tags, voice list and item texts
                 // for the new language.
@@ -478,6 +482,7 @@ namespace LordeVio.ViewModels
                 RefreshAiStatusBadge();
                 OnPropertyChanged(nameof(RecordButtonText));
             };
+            LocalizationService.Instance.LanguageChanged += _languageChangedHandler;
 
             // Komutlar
             SelectShowsLibraryTabCommand = new RelayCommand(() => SelectedLibraryTabIndex = 0);
@@ -1280,6 +1285,7 @@ namespace LordeVio.ViewModels
         {
             NetworkChange.NetworkAvailabilityChanged -= OnSystemNetworkAvailabilityChanged;
             NetworkChange.NetworkAddressChanged -= OnSystemNetworkAddressChanged;
+            LocalizationService.Instance.LanguageChanged -= _languageChangedHandler;
             // Network handlers are removed before the recorder service is disposed.
             _studioService.Dispose();
         }

@@ -107,6 +107,14 @@ namespace LordeVio.Views
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    // A loop that the player does not run itself (one with a start trim) goes
+                    // back to its start trim at the file's end, as the stage's decks do.
+                    if (_isVideoActive && _currentVideoReq is { Loop: true } loopReq && _dxgiHost?.Player != null)
+                    {
+                        _dxgiHost.Player.SeekSeconds(loopReq.StartTimeSeconds);
+                        _dxgiHost.Player.Resume();
+                        return;
+                    }
                     StandaloneMediaEnded?.Invoke(this, EventArgs.Empty);
                 }));
             };
@@ -330,8 +338,9 @@ namespace LordeVio.Views
                 bool suppressHardwareAudio = muteAudio || req.TargetVolume <= 0.001;
 
                 // The player loops natively only when no start or end trim is set. Trimmed loops
-                // rely on the clock tick to seek back. Playback starts at the later of trim start
-                // and live position: start 5 with live 12 starts at 12, live 0 starts at 5.
+                // seek back on the clock tick at an end trim, or at the file's end. Playback
+                // starts at the later of trim start and live position: start 5 with live 12
+                // starts at 12, live 0 starts at 5.
                 _dxgiHost.Player.PlayNow(
                     filePath: req.FilePath,
                     loop: req.Loop && req.EndTimeSeconds <= 0.05 && req.StartTimeSeconds <= 0.05,
@@ -431,6 +440,11 @@ namespace LordeVio.Views
             if (shouldPlay && !_isBlackoutActive)
             {
                 _dxgiHost.Player.Resume();
+                // A pause stopped the clock, so it starts again with playback, as in SetVideoPaused.
+                if (_currentVideoReq != null)
+                {
+                    _standaloneClockTimer.Start();
+                }
             }
             else
             {
@@ -457,7 +471,8 @@ namespace LordeVio.Views
         public void SetVideoLoop(bool loop)
         {
             // Only the stored request changes, not the player's native loop. The clock tick reads
-            // this flag when a trimmed end time is reached.
+            // this flag when a trimmed end time is reached, and the player's end handler when the
+            // file ends.
             if (_currentVideoReq != null)
             {
                 _currentVideoReq = _currentVideoReq with { Loop = loop };

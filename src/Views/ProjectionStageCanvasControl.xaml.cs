@@ -109,6 +109,15 @@ namespace LordeVio.Views
 
         private void RootViewportGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
+            // The mirror's calibration offsets were scaled to its old width (full HD before
+            // layout), as ApplyCalibration does, so they follow the new width.
+            if (IsMiniMonitorMirror)
+            {
+                double oldScale = e.PreviousSize.Width > 10.0 ? e.PreviousSize.Width / 1920.0 : 1.0;
+                double newScale = e.NewSize.Width > 10.0 ? e.NewSize.Width / 1920.0 : 1.0;
+                StageTranslateTransform.X *= newScale / oldScale;
+                StageTranslateTransform.Y *= newScale / oldScale;
+            }
             UpdateMaskPixelSizes();
         }
 

@@ -31,12 +31,15 @@ namespace LordeVio.Tests
         {
             var plain = new TheaterDspSampleProvider(Tone(100));
             var telephone = new TheaterDspSampleProvider(Tone(100)) { AcousticFilter = "Telephone" };
+            var lowerCase = new TheaterDspSampleProvider(Tone(100)) { AcousticFilter = "telephone" };
 
             double plainRms = ReadRms(plain, 44100);
             double filteredRms = ReadRms(telephone, 44100);
+            double lowerCaseRms = ReadRms(lowerCase, 44100);
 
             Assert.InRange(plainRms, 0.3, 0.4);
             Assert.True(filteredRms < plainRms * 0.5, $"telephone {filteredRms} vs plain {plainRms}");
+            Assert.True(lowerCaseRms < plainRms * 0.5, $"telephone in lower case {lowerCaseRms} vs plain {plainRms}");
         }
 
         [Fact]

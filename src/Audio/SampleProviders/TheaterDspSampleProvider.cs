@@ -293,10 +293,12 @@ public sealed class TheaterDspSampleProvider : ISampleProvider
     public int Read(Span<float> buffer)
     {
         // Rebuild Feature Filters if dirty state changed
+        // The flag is cleared before the rebuild, so a filter set while it runs is rebuilt on
+        // the next Read.
         if (_filterDirty)
         {
-            RebuildAcousticFilterCoeffs();
             _filterDirty = false;
+            RebuildAcousticFilterCoeffs();
         }
 
         // Recalculate master EQ coefficients if global settings changed
@@ -589,27 +591,28 @@ public sealed class TheaterDspSampleProvider : ISampleProvider
         _acousticStage2L = default; _acousticStage2R = default;
         _acousticStage3L = default; _acousticStage3R = default;
 
-        switch (_acousticFilter)
+        // The setter and Read take the name in any letter case, so the match does too.
+        switch (_acousticFilter.ToLowerInvariant())
         {
-            case "MuffledRoom":
+            case "muffledroom":
                 _acousticCoeffs1 = BiQuadCoeffs.CreateLowPass(_sampleRate, 420.0f, 0.707f);
                 _acousticCoeffs2 = BiQuadCoeffs.CreateLowPass(_sampleRate, 540.0f, 0.85f);
                 _acousticCoeffs3 = BiQuadCoeffs.CreatePeakingEq(_sampleRate, 135.0f, 0.9f, 3.5f);
                 break;
 
-            case "Telephone":
+            case "telephone":
                 _acousticCoeffs1 = BiQuadCoeffs.CreateHighPass(_sampleRate, 450.0f, 0.85f);
                 _acousticCoeffs2 = BiQuadCoeffs.CreateLowPass(_sampleRate, 2900.0f, 0.85f);
                 _acousticCoeffs3 = BiQuadCoeffs.CreatePeakingEq(_sampleRate, 1350.0f, 1.4f, 6.5f);
                 break;
 
-            case "VintageRadio":
+            case "vintageradio":
                 _acousticCoeffs1 = BiQuadCoeffs.CreateHighPass(_sampleRate, 310.0f, 0.75f);
                 _acousticCoeffs2 = BiQuadCoeffs.CreateLowPass(_sampleRate, 3600.0f, 0.8f);
                 _acousticCoeffs3 = BiQuadCoeffs.CreatePeakingEq(_sampleRate, 920.0f, 1.2f, 5.5f);
                 break;
 
-            case "CaveReverb":
+            case "cavereverb":
                 _acousticCoeffs1 = BiQuadCoeffs.CreateLowPass(_sampleRate, 5400.0f, 0.707f);
                 _acousticCoeffs2 = BiQuadCoeffs.Identity;
                 _acousticCoeffs3 = BiQuadCoeffs.Identity;
