@@ -677,7 +677,7 @@ public sealed class TheaterDspSampleProvider : ISampleProvider
             double w0 = 2.0 * Math.PI * Math.Clamp(freq, 20.0f, sampleRate * 0.45f) / sampleRate;
             double cosw0 = Math.Cos(w0);
             double sinw0 = Math.Sin(w0);
-            double alpha = sinw0 / (2.0 * Math.Max(0.1, (double)q));
+            double alpha = sinw0 / (2.0 * Math.Max(0.1, q));
 
             double b0 = (1.0 - cosw0) / 2.0;
             double b1 = 1.0 - cosw0;
@@ -694,7 +694,7 @@ public sealed class TheaterDspSampleProvider : ISampleProvider
             double w0 = 2.0 * Math.PI * Math.Clamp(freq, 20.0f, sampleRate * 0.45f) / sampleRate;
             double cosw0 = Math.Cos(w0);
             double sinw0 = Math.Sin(w0);
-            double alpha = sinw0 / (2.0 * Math.Max(0.1, (double)q));
+            double alpha = sinw0 / (2.0 * Math.Max(0.1, q));
 
             double b0 = (1.0 + cosw0) / 2.0;
             double b1 = -(1.0 + cosw0);
@@ -715,7 +715,7 @@ public sealed class TheaterDspSampleProvider : ISampleProvider
             double w0 = 2.0 * Math.PI * Math.Clamp(freq, 20.0f, sampleRate * 0.45f) / sampleRate;
             double cosw0 = Math.Cos(w0);
             double sinw0 = Math.Sin(w0);
-            double alpha = sinw0 / (2.0 * Math.Max(0.1, (double)q));
+            double alpha = sinw0 / (2.0 * Math.Max(0.1, q));
 
             double b0 = 1.0 + alpha * A;
             double b1 = -2.0 * cosw0;
@@ -733,7 +733,7 @@ public sealed class TheaterDspSampleProvider : ISampleProvider
             double w0 = 2.0 * Math.PI * Math.Clamp(freq, 20.0f, sampleRate * 0.45f) / sampleRate;
             double cosw0 = Math.Cos(w0);
             double sinw0 = Math.Sin(w0);
-            double alpha = sinw0 / (2.0 * Math.Max(0.1, (double)q));
+            double alpha = sinw0 / (2.0 * Math.Max(0.1, q));
             double beta = 2.0 * Math.Sqrt(A) * alpha;
 
             double b0 = A * ((A + 1.0) - (A - 1.0) * cosw0 + beta);
@@ -752,7 +752,7 @@ public sealed class TheaterDspSampleProvider : ISampleProvider
             double w0 = 2.0 * Math.PI * Math.Clamp(freq, 20.0f, sampleRate * 0.45f) / sampleRate;
             double cosw0 = Math.Cos(w0);
             double sinw0 = Math.Sin(w0);
-            double alpha = sinw0 / (2.0 * Math.Max(0.1, (double)q));
+            double alpha = sinw0 / (2.0 * Math.Max(0.1, q));
             double beta = 2.0 * Math.Sqrt(A) * alpha;
 
             double b0 = A * ((A + 1.0) + (A - 1.0) * cosw0 + beta);
