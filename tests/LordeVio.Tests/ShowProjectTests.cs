@@ -21,7 +21,7 @@ namespace LordeVio.Tests
 
         public void Dispose() => Directory.Delete(_folder, true);
 
-        private string File3(string name)
+        private string ThreeByteFile(string name)
         {
             string path = Path.Combine(_folder, name);
             File.WriteAllBytes(path, new byte[] { 1, 2, 3 });
@@ -31,8 +31,8 @@ namespace LordeVio.Tests
         // What BuildProjectData puts together before a save.
         private ProjectData Show(string picture)
         {
-            var project = _service.CreateProjectData("Hamlet", new[] { new CueItem { Title = "Uvertür", FilePath = File3("a.wav") } });
-            project.FuayeCues.Add(new CueItem { Title = "Fuaye 1", FilePath = File3("fuaye.mp3") });
+            var project = _service.CreateProjectData("Hamlet", new[] { new CueItem { Title = "Uvertür", FilePath = ThreeByteFile("a.wav") } });
+            project.FuayeCues.Add(new CueItem { Title = "Fuaye 1", FilePath = ThreeByteFile("fuaye.mp3") });
             project.FuayeShowStartTime = "20:30";
             project.ProjectionItems.Add(new ProjectionItemDto
             {
@@ -66,7 +66,7 @@ namespace LordeVio.Tests
         [Fact]
         public async Task ProjectFileHoldsEveryPartAndOnlyTheSessionKeepsWhereTheShowStood()
         {
-            var project = Show(File3("afis.png"));
+            var project = Show(ThreeByteFile("afis.png"));
             string file = Path.Combine(_folder, "Hamlet.plato");
             await _service.SaveProjectAsync(file, project);
 
@@ -94,7 +94,7 @@ namespace LordeVio.Tests
         [Fact]
         public async Task CompiledShowFolderBringsEachProjectionPictureAlongUnderItsOwnName()
         {
-            string picture = File3("afis.png");
+            string picture = ThreeByteFile("afis.png");
             var project = Show(picture);
             // A second picture of the same name, from another folder, on the foyer screen.
             string other = Path.Combine(Directory.CreateDirectory(Path.Combine(_folder, "diger")).FullName, "afis.png");
