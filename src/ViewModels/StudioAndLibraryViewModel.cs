@@ -604,13 +604,13 @@ namespace LordeVio.ViewModels
             if (!option.IsVocalCue)
             {
                 // Duygu tonu (Tepe etiketi: Sadece metnin en başına konur, diğer duygu etiketlerini temizler)
-                foreach (var either in EmotionTags.Where(t => !t.IsVocalCue))
+                foreach (var toneTag in EmotionTags.Where(t => !t.IsVocalCue))
                 {
                     // Only tags from the current language's list are recognised. Tags typed in
                     // another language are left in the text.
-                    if (current.StartsWith(either.BracketTag, cmp))
+                    if (current.StartsWith(toneTag.BracketTag, cmp))
                     {
-                        current = current.Substring(either.BracketTag.Length).TrimStart();
+                        current = current.Substring(toneTag.BracketTag.Length).TrimStart();
                         break;
                     }
                 }
