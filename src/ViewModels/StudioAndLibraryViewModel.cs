@@ -659,9 +659,9 @@ namespace LordeVio.ViewModels
                 {
                     // A name already starting with "[" is kept as is. Otherwise the prefix is
                     // added, so "Narrator" is listed as "[ElevenLabs] Narrator".
-                    string namePrefix = ev.Name.StartsWith("[", StringComparison.Ordinal) ? ev.Name : "[ElevenLabs] " + ev.Name;
+                    string listedName = ev.Name.StartsWith("[", StringComparison.Ordinal) ? ev.Name : "[ElevenLabs] " + ev.Name;
                     // A new option object is made, so the cached cloud list keeps its own names.
-                    Voices.Add(new ElevenLabsVoiceOption(ev.Id, namePrefix, ev.Style));
+                    Voices.Add(new ElevenLabsVoiceOption(ev.Id, listedName, ev.Style));
                 }
             }
             foreach (var lv in localVoices)
