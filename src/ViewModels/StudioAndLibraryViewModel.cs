@@ -848,7 +848,7 @@ namespace LordeVio.ViewModels
                 // device authorization during the fetch still triggers a rebuild.
                 bool prevAuth = TelemetryService.IsDeviceServerAiAuthorized;
 
-                var (cloudMerged, sounds, voices, onlineOk) = await _catalogService.FetchUnifiedCatalogAsync(
+                var (cloudShows, sounds, voices, onlineOk) = await _catalogService.FetchUnifiedCatalogAsync(
                     _settingsManager.Current.LibraryAccessCode, null).ConfigureAwait(false);
 
                 bool wanReachable = onlineOk;
