@@ -356,7 +356,7 @@ public sealed class LibraryCatalogService
                             // A blank server file name falls back to the sanitized title plus
                             // ".plato.zip".
                             string fileName = string.IsNullOrWhiteSpace(show.FileName)
-                                ? ProjectService.SanitizeFileName(show.Title) + ".plato.zip"
+                                ? ProjectService.SanitizeFileName(show.Title) + ProjectService.PackageExtension
                                 : show.FileName;
 
                             string localPath = Path.Combine(showsDir, fileName);
