@@ -14,8 +14,8 @@ namespace LordeVio.Services
     /// </summary>
     public static class TelemetryService
     {
-        // The signals go to the product's own site (the first commit names no telemetry server);
-        // LORDEVIO_SERVER_URL replaces its scheme and host.
+        // The signals go to the product's own site; LORDEVIO_SERVER_URL replaces its scheme and
+        // host.
         public const string TelemetryUrl = "https://www.stagedesk.example/rejiprogrami/telemetry.php";
 
         private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromSeconds(10) };

@@ -14,8 +14,8 @@ namespace LordeVio.Services
     /// </summary>
     public class UpdateService
     {
-        // The feed sits beside the download page on the product's own site (the first commit names
-        // no update server); LORDEVIO_SERVER_URL replaces its scheme and host.
+        // The feed sits beside the download page on the product's own site; LORDEVIO_SERVER_URL
+        // replaces its scheme and host.
         public const string UpdateFeedUrl = "https://www.stagedesk.example/rejiprogrami/indir/version.json";
 
         // The timeout covers the feed and the start of a download; a setup file streams past it.
