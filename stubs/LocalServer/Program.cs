@@ -68,7 +68,7 @@ IEnumerable<object> SoundsIn(HttpRequest req, string dir, bool isPrivate) =>
         string name = Path.GetFileNameWithoutExtension(file);
         string preview = Path.Combine(contentRoot, "previews", Path.GetFileName(file));
         long size = new FileInfo(file).Length;
-        return (object)new
+        return new
         {
             id = category + "_" + name,
             title = name.Replace('_', ' '),
@@ -90,7 +90,7 @@ IEnumerable<object> ShowsIn(string dir, Func<string, string> urlOf) => FilesIn(d
 {
     var info = new FileInfo(file);
     string fileName = info.Name;
-    return (object)new
+    return new
     {
         title = fileName.EndsWith(".plato.zip", StringComparison.OrdinalIgnoreCase) ? fileName[..^".plato.zip".Length] : Path.GetFileNameWithoutExtension(fileName),
         description = string.Empty,
