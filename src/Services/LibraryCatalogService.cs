@@ -655,7 +655,7 @@ public sealed class LibraryCatalogService
             // Partial amplitudes sum to at most 0.78, times 28000 is about 21840, so the tone
             // stays inside short range. The clamp keeps the cast from getting an out-of-range
             // value.
-            buffer[i] = (short)Math.Clamp(sample * 28000, -32768, 32767);
+            buffer[i] = (short)Math.Clamp(sample * 28000, short.MinValue, short.MaxValue);
         }
         writer.WriteSamples(buffer, 0, buffer.Length);
     }
@@ -682,7 +682,7 @@ public sealed class LibraryCatalogService
             z2 += c * (z1 - z2);
             // 0.4 s fade-in and a 0.6 s fade-out from 5.4 s to 6.0 s.
             double win = (t < 0.4) ? (t / 0.4) : (t > 5.4) ? Math.Max(0, (6.0 - t) / 0.6) : 1.0;
-            buffer[i] = (short)Math.Clamp(z2 * win * 26000, -32768, 32767);
+            buffer[i] = (short)Math.Clamp(z2 * win * 26000, short.MinValue, short.MaxValue);
         }
         writer.WriteSamples(buffer, 0, buffer.Length);
     }
