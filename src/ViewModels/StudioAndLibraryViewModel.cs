@@ -604,13 +604,13 @@ namespace LordeVio.ViewModels
             if (!option.IsVocalCue)
             {
                 // Duygu tonu (Tepe etiketi: Sadece metnin en başına konur, diğer duygu etiketlerini temizler)
-                foreach (var either in EmotionTags.Where(t => !t.IsVocalCue))
+                foreach (var toneTag in EmotionTags.Where(t => !t.IsVocalCue))
                 {
                     // Only tags from the current language's list are recognised. Tags typed in
                     // another language are left in the text.
-                    if (current.StartsWith(either.BracketTag, cmp))
+                    if (current.StartsWith(toneTag.BracketTag, cmp))
                     {
-                        current = current.Substring(either.BracketTag.Length).TrimStart();
+                        current = current.Substring(toneTag.BracketTag.Length).TrimStart();
                         break;
                     }
                 }
@@ -659,9 +659,9 @@ namespace LordeVio.ViewModels
                 {
                     // A name already starting with "[" is kept as is. Otherwise the prefix is
                     // added, so "Narrator" is listed as "[ElevenLabs] Narrator".
-                    string namePrefix = ev.Name.StartsWith("[", StringComparison.Ordinal) ? ev.Name : "[ElevenLabs] " + ev.Name;
+                    string listedName = ev.Name.StartsWith("[", StringComparison.Ordinal) ? ev.Name : "[ElevenLabs] " + ev.Name;
                     // A new option object is made, so the cached cloud list keeps its own names.
-                    Voices.Add(new ElevenLabsVoiceOption(ev.Id, namePrefix, ev.Style));
+                    Voices.Add(new ElevenLabsVoiceOption(ev.Id, listedName, ev.Style));
                 }
             }
             foreach (var lv in localVoices)
@@ -848,7 +848,7 @@ namespace LordeVio.ViewModels
                 // device authorization during the fetch still triggers a rebuild.
                 bool prevAuth = TelemetryService.IsDeviceServerAiAuthorized;
 
-                var (cloudMerged, sounds, voices, onlineOk) = await _catalogService.FetchUnifiedCatalogAsync(
+                var (cloudShows, sounds, voices, onlineOk) = await _catalogService.FetchUnifiedCatalogAsync(
                     _settingsManager.Current.LibraryAccessCode, null).ConfigureAwait(false);
 
                 bool wanReachable = onlineOk;
