@@ -292,7 +292,7 @@ namespace LordeVio.Services
         /// <summary>
         /// Shows the clamped volume as a whole percent after a "%" sign, e.g. 0.25 gives "%25".
         /// </summary>
-        public string EditVolumePercentText => $"%{(int)Math.Round((double)(_editVolume * 100f))}";
+        public string EditVolumePercentText => $"%{(int)Math.Round(_editVolume * 100f)}";
 
         public string EditAudioFadeInText
         {
