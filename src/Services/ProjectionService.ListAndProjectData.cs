@@ -401,7 +401,7 @@ namespace LordeVio.Services
 
         public FuayeProjectionDto ExportFuayeProjectionDto()
         {
-            var dto = new FuayeProjectionDto
+            return new FuayeProjectionDto
             {
                 EnabledOnFuaye = _isFuayeProjectionEnabled,
                 ShowWelcomeText = _showFuayeWelcomeText,
@@ -419,7 +419,6 @@ namespace LordeVio.Services
                     RelativePath = string.IsNullOrEmpty(s.FileName) ? string.Empty : $"gorseller/{s.FileName}"
                 }).ToList()
             };
-            return dto;
         }
 
         public void LoadFromProjectDtos(List<ProjectionItemDto> items, FuayeProjectionDto? fuayeDto, string? baseDir = null)
