@@ -26,8 +26,8 @@ public sealed partial class ProjectionService
                 // The second argument to PrewarmSpecificMedia is a start position. A standalone
                 // video cue warms at its own start time; a visual-only cue's media always starts
                 // from 0.
-                double delay = _nextStageCueForPrewarm.IsStandaloneVideoCue ? _nextStageCueForPrewarm.StartTimeSeconds : 0;
-                PrewarmSpecificMedia(path, delay, _nextStageCueForPrewarm.VisualFitMode);
+                double startSeconds = _nextStageCueForPrewarm.IsStandaloneVideoCue ? _nextStageCueForPrewarm.StartTimeSeconds : 0;
+                PrewarmSpecificMedia(path, startSeconds, _nextStageCueForPrewarm.VisualFitMode);
                 return;
             }
         }
