@@ -787,18 +787,18 @@ namespace LordeVio.Services
 
                 if (success && File.Exists(outPath))
                 {
-                    var info2 = await Task.Run(() => StageVideoOptimizerService.ProbeVideoMetadataSafe(outPath));
+                    var copyInfo = await Task.Run(() => StageVideoOptimizerService.ProbeVideoMetadataSafe(outPath));
                     item.FilePath = outPath;
                     // A probe that returns zero duration keeps the original duration.
-                    if (info2.Duration > TimeSpan.Zero)
+                    if (copyInfo.Duration > TimeSpan.Zero)
                     {
-                        item.Duration = info2.Duration;
+                        item.Duration = copyInfo.Duration;
                     }
                     // If the probe gives no resolution, a downscaled copy is labelled 2K.
                     // Otherwise the old badge is kept.
-                    item.ResolutionBadge = string.IsNullOrWhiteSpace(info2.ResolutionBadge)
+                    item.ResolutionBadge = string.IsNullOrWhiteSpace(copyInfo.ResolutionBadge)
                         ? (downscaleTo2K ? "2K" : item.ResolutionBadge)
-                        : info2.ResolutionBadge;
+                        : copyInfo.ResolutionBadge;
                     item.IsStageOptimizedCopy = true;
                     item.IsUnsupportedFormat = false;
                     item.CompatibilityWarningBadge = string.Empty;
