@@ -100,7 +100,7 @@ namespace LordeVio.Services
         private ProjectionEndBehavior _editEndBehavior;
 
         // =================================================================================
-        // CATEGORY 1: MEDIA LIST COLLECTIONS & RUNTIME SELECTION
+        // MEDIA LIST COLLECTIONS & RUNTIME SELECTION
         // =================================================================================
 
         private ProjectionMediaItem? _selectedItem;
@@ -173,7 +173,7 @@ namespace LordeVio.Services
         public bool IsProjectionTabSelected { get => _isProjectionTabSelected; set => SetProperty(ref _isProjectionTabSelected, value); }
         
         // =================================================================================
-        // CATEGORY 3: STAGE SCREEN CONTROL (FULLSCREEN OUTPUT OPEN / CLOSE)
+        // STAGE SCREEN CONTROL (FULLSCREEN OUTPUT OPEN / CLOSE)
         // =================================================================================
 
         public Action<string, LordeVio.Models.ToastType, double>? ShowTimedToastCallback { get; set; }
@@ -469,7 +469,7 @@ namespace LordeVio.Services
         public bool IsPreviewItemImage => _previewingItem?.IsImage == true;
 
         // =================================================================================
-        // CATEGORY 6: SETTINGS MODAL: CONNECTED SCREENS, V-MASK CALIBRATION & FUAYE CONTROLS
+        // SETTINGS MODAL: CONNECTED SCREENS, V-MASK CALIBRATION & FUAYE CONTROLS
         // =================================================================================
 
         private bool _isSettingsModalOpen;
