@@ -280,7 +280,7 @@ namespace LordeVio.Views
             bool useA = !_activeDeckIsA;
             bool isVideo = ProjectionMediaHelper.IsVideoFile(request.FilePath);
 
-            UIElement incomingContainer = useA ? (UIElement)DeckAContainer : DeckBContainer;
+            UIElement incomingContainer = useA ? DeckAContainer : DeckBContainer;
             Image incomingImage = useA ? DeckAImage : DeckBImage;
             MediaElement incomingVideo = useA ? DeckAVideo : DeckBVideo;
             Grid outgoingContainer = useA ? DeckBContainer : DeckAContainer;
