@@ -773,8 +773,8 @@ namespace LordeVio.Views
             FuayeFadeVeilBorder.BeginAnimation(UIElement.OpacityProperty, null);
             FuayeFadeVeilBorder.Opacity = currentVeilOpacity;
             FuayeFadeVeilBorder.Visibility = Visibility.Visible;
-            var outQ = new DoubleAnimation(currentVeilOpacity, 1.0, TimeSpan.FromSeconds(fadeSeconds)) { EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseOut } };
-            outQ.Completed += (_, _) =>
+            var veilFadeIn = new DoubleAnimation(currentVeilOpacity, 1.0, TimeSpan.FromSeconds(fadeSeconds)) { EasingFunction = new QuadraticEase { EasingMode = EasingMode.EaseOut } };
+            veilFadeIn.Completed += (_, _) =>
             {
                 if (fGen != _fuayeGeneration) return;
                 StopMediaElementSafe(FuayeVideo);
@@ -784,7 +784,7 @@ namespace LordeVio.Views
                 FuayeFadeVeilBorder.Visibility = Visibility.Collapsed;
                 FuayeStageLayer.Visibility = Visibility.Collapsed;
             };
-            FuayeFadeVeilBorder.BeginAnimation(UIElement.OpacityProperty, outQ);
+            FuayeFadeVeilBorder.BeginAnimation(UIElement.OpacityProperty, veilFadeIn);
         }
 
         private void HandleFuayeVideoEnded()
