@@ -65,8 +65,8 @@ namespace LordeVio.Views
         {
             // Uniform stretch keeps the aspect ratio and centres the image, leaving bars when the
             // ratios differ.
-            var b = new VisualBrush(sourceVisual) { Stretch = Stretch.Uniform, AlignmentX = AlignmentX.Center, AlignmentY = AlignmentY.Center };
-            CloneMirrorRect.Fill = b;
+            var mirrorBrush = new VisualBrush(sourceVisual) { Stretch = Stretch.Uniform, AlignmentX = AlignmentX.Center, AlignmentY = AlignmentY.Center };
+            CloneMirrorRect.Fill = mirrorBrush;
             CloneMirrorRect.Visibility = Visibility.Visible;
         }
 
