@@ -242,12 +242,12 @@ namespace LordeVio.ViewModels
             SelectedTrackEditTab = 0;
         }
 
-        private void ExecuteSelectTrackVisualsTab()
+        private void ExecuteSelectTrackAudioTab()
         {
             SelectedTrackEditTab = 1;
         }
 
-        private void ExecuteSelectTrackAudioTab()
+        private void ExecuteSelectTrackVisualsTab()
         {
             SelectedTrackEditTab = 2;
         }
