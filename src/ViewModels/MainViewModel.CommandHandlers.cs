@@ -196,7 +196,7 @@ namespace LordeVio.ViewModels
             }
         }
 
-        private void ExecuteClearTailFxHotkey(object? param)
+        private void ExecuteClearTailFxFile(object? param)
         {
             if (param is not StageEffectPadItem pad) return;
             StageEffects.ClearTailEffectFile(pad.PadNumber);
@@ -534,7 +534,7 @@ namespace LordeVio.ViewModels
             IsTrackEditModalOpen = true;
         }
 
-        private void ExecuteResetTrackStartTime()
+        private void ExecuteClearTrackTrimRange()
         {
             TrackEditStartTimeText = "00:00";
             TrackEditEndTimeText = string.Empty;
