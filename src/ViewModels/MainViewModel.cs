@@ -265,7 +265,7 @@ namespace LordeVio.ViewModels
 
             // The setting is read once here. It is passed to MasterControlViewModel and applied to
             // it again after the timing sync below.
-            bool fulllModeOnStart = _settingsManager.Current.FadeOutIncludesChannels;
+            bool fadeOutIncludesChannelsOnStart = _settingsManager.Current.FadeOutIncludesChannels;
             MasterControlVM = new MasterControlViewModel(
                 _audioEngine,
                 _cueManager,
@@ -274,7 +274,7 @@ namespace LordeVio.ViewModels
                 RequestClearAllChannelsConfirmation,
                 ExecuteCutStopAll,
                 _hotkeyManager,
-                fulllModeOnStart,
+                fadeOutIncludesChannelsOnStart,
                 val => StageProtection.SyncFadeOutIncludesChannelsFromExternal(val),
                 stage: StageProtection,
                 onFinalCompleteGoToFuaye: () =>
@@ -342,7 +342,7 @@ namespace LordeVio.ViewModels
             // DefaultFadeOutSeconds as it stands after the sync.
             SyncAudioTimingsFromSettings();
             MasterControlVM.MasterFadeOutSeconds = StageProtection.DefaultFadeOutSeconds;
-            MasterControlVM.FadeOutIncludesChannels = fulllModeOnStart;
+            MasterControlVM.FadeOutIncludesChannels = fadeOutIncludesChannelsOnStart;
             // Vinyl brake on the master fade is always switched off at startup, whatever was set
             // before.
             MasterControlVM.UseVinylBrakeOnMasterFadeOut = false;
