@@ -1004,9 +1004,9 @@ namespace LordeVio.ViewModels
                         // at most one finale remains after a confirm.
                         if (TrackEditIsFinaleTrack)
                         {
-                            foreach (var buf in prevFinaleTracks)
+                            foreach (var otherFinale in prevFinaleTracks)
                             {
-                                buf.IsFinaleTrack = false;
+                                otherFinale.IsFinaleTrack = false;
                             }
                         }
                         editedTarget.IsFinaleTrack = TrackEditIsFinaleTrack;
@@ -1095,9 +1095,9 @@ namespace LordeVio.ViewModels
                             // the others were never cleared.
                             if (afterSnapshot.IsFinaleTrack && !beforeSnapshot.IsFinaleTrack)
                             {
-                                foreach (var buf in prevFinaleTracks)
+                                foreach (var otherFinale in prevFinaleTracks)
                                 {
-                                    buf.IsFinaleTrack = true;
+                                    otherFinale.IsFinaleTrack = true;
                                 }
                             }
                             SyncCueSettingsToLoadedChannels(editedTarget);
@@ -1111,9 +1111,9 @@ namespace LordeVio.ViewModels
                             // which mirrors the order used in the original confirm.
                             if (afterSnapshot.IsFinaleTrack)
                             {
-                                foreach (var buf in prevFinaleTracks)
+                                foreach (var otherFinale in prevFinaleTracks)
                                 {
-                                    buf.IsFinaleTrack = false;
+                                    otherFinale.IsFinaleTrack = false;
                                 }
                             }
                             ApplyCueSnapshotProperties(editedTarget, afterSnapshot);
