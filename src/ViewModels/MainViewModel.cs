@@ -25,7 +25,7 @@ namespace LordeVio.ViewModels
             _showStopwatch = new Stopwatch();
 
             // 1. Servisleri Başlat
-            _projectName = "Yeni Proje";
+            _projectName = NewProjectName;
             _statusMessage = "Sistem hazır. 4 kanal aktif.";
             _currentClockText = DateTime.Now.ToString("HH:mm:ss");
             _showTimerText = "00:00:00";
