@@ -334,7 +334,7 @@ namespace LordeVio.ViewModels
             set => SetProperty(ref _isSettingsModalOpen, value);
         }
 
-        // === GAMES LIBRARY (the server part fills it) ===
+        // === GAMES LIBRARY ===
 
         public string CustomServerUrlText
         {
