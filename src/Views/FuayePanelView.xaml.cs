@@ -18,9 +18,9 @@ namespace LordeVio.Views
         {
             // AddFilesDirectlyAsync refuses, with a warning, any file that is not readable audio,
             // so the dropped files can be passed as they are.
-            if (DataContext is FuayeService s && e.Data.GetData(DataFormats.FileDrop) is string[] paths)
+            if (DataContext is FuayeService fuaye && e.Data.GetData(DataFormats.FileDrop) is string[] paths)
             {
-                _ = s.AddFilesDirectlyAsync(paths);
+                _ = fuaye.AddFilesDirectlyAsync(paths);
             }
         }
     }
