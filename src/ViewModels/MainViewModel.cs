@@ -25,7 +25,7 @@ namespace LordeVio.ViewModels
             _showStopwatch = new Stopwatch();
 
             // 1. Servisleri Başlat
-            _projectName = "Yeni Proje";
+            _projectName = NewProjectName;
             _statusMessage = "Sistem hazır. 4 kanal aktif.";
             _currentClockText = DateTime.Now.ToString("HH:mm:ss");
             _showTimerText = "00:00:00";
@@ -265,7 +265,7 @@ namespace LordeVio.ViewModels
 
             // The setting is read once here. It is passed to MasterControlViewModel and applied to
             // it again after the timing sync below.
-            bool fulllModeOnStart = _settingsManager.Current.FadeOutIncludesChannels;
+            bool fadeOutIncludesChannelsOnStart = _settingsManager.Current.FadeOutIncludesChannels;
             MasterControlVM = new MasterControlViewModel(
                 _audioEngine,
                 _cueManager,
@@ -274,7 +274,7 @@ namespace LordeVio.ViewModels
                 RequestClearAllChannelsConfirmation,
                 ExecuteCutStopAll,
                 _hotkeyManager,
-                fulllModeOnStart,
+                fadeOutIncludesChannelsOnStart,
                 val => StageProtection.SyncFadeOutIncludesChannelsFromExternal(val),
                 stage: StageProtection,
                 onFinalCompleteGoToFuaye: () =>
@@ -342,7 +342,7 @@ namespace LordeVio.ViewModels
             // DefaultFadeOutSeconds as it stands after the sync.
             SyncAudioTimingsFromSettings();
             MasterControlVM.MasterFadeOutSeconds = StageProtection.DefaultFadeOutSeconds;
-            MasterControlVM.FadeOutIncludesChannels = fulllModeOnStart;
+            MasterControlVM.FadeOutIncludesChannels = fadeOutIncludesChannelsOnStart;
             // Vinyl brake on the master fade is always switched off at startup, whatever was set
             // before.
             MasterControlVM.UseVinylBrakeOnMasterFadeOut = false;
@@ -1004,9 +1004,9 @@ namespace LordeVio.ViewModels
                         // at most one finale remains after a confirm.
                         if (TrackEditIsFinaleTrack)
                         {
-                            foreach (var buf in prevFinaleTracks)
+                            foreach (var otherFinale in prevFinaleTracks)
                             {
-                                buf.IsFinaleTrack = false;
+                                otherFinale.IsFinaleTrack = false;
                             }
                         }
                         editedTarget.IsFinaleTrack = TrackEditIsFinaleTrack;
@@ -1095,9 +1095,9 @@ namespace LordeVio.ViewModels
                             // the others were never cleared.
                             if (afterSnapshot.IsFinaleTrack && !beforeSnapshot.IsFinaleTrack)
                             {
-                                foreach (var buf in prevFinaleTracks)
+                                foreach (var otherFinale in prevFinaleTracks)
                                 {
-                                    buf.IsFinaleTrack = true;
+                                    otherFinale.IsFinaleTrack = true;
                                 }
                             }
                             SyncCueSettingsToLoadedChannels(editedTarget);
@@ -1111,9 +1111,9 @@ namespace LordeVio.ViewModels
                             // which mirrors the order used in the original confirm.
                             if (afterSnapshot.IsFinaleTrack)
                             {
-                                foreach (var buf in prevFinaleTracks)
+                                foreach (var otherFinale in prevFinaleTracks)
                                 {
-                                    buf.IsFinaleTrack = false;
+                                    otherFinale.IsFinaleTrack = false;
                                 }
                             }
                             ApplyCueSnapshotProperties(editedTarget, afterSnapshot);
